@@ -1,0 +1,4 @@
+namespace DrareTo.App.Models;
+
+/// <summary>Sens d'une trame.</summary>
+public enum SensTrame { Rx, Tx, Systeme }

@@ -1,0 +1,11 @@
+using DrareTo.Domain.Enums;
+using DrareTo.Domain.Models;
+
+namespace DrareTo.Application.Classements;
+
+/// <summary>
+/// TempsPassage is the running time at the end of the lap, TempsTour the time for that lap alone.
+/// </summary>
+public sealed record TourPassage(int Tour, TimeSpan TempsPassage, TimeSpan TempsTour);
+
+public sealed record LignePassages(int Dossard, IReadOnlyList<TourPassage> Tours);

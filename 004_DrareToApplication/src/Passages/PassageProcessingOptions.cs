@@ -1,0 +1,19 @@
+namespace DrareTo.Application.Passages;
+
+/// <summary>
+/// Options d'exécution du pipeline de traitement des passages.
+/// </summary>
+public sealed class PassageProcessingOptions
+{
+    /// <summary>Ne retient qu'un seul passage par engagement.</summary>
+    public bool UnSeulPassage { get; set; }
+
+    /// <summary>Active le mode test.</summary>
+    public bool ModeTest { get; set; }
+
+    /// <summary>Comptabilise le passage sans compter les tours.</summary>
+    public bool NePasCompterLesTours { get; set; }
+
+    /// <summary>Intervalle de non-détection.</summary>
+    public TimeSpan TempsNonDetection { get; set; } = TimeSpan.FromSeconds(30);
+}

@@ -1,0 +1,13 @@
+using DrareTo.Application.Classements;
+
+namespace DrareTo.Application.Reporting;
+
+/// <summary>Communiqué de course (IReporting.pas FichierCommuniquéTomuss/CallGenereCommunique).
+/// `faitsDeCourse` : texte libre saisi manuellement (Parametrage.ComplementCommunique). **[2026-08-S6]**</summary>
+public interface ICommuniqueReport
+{
+    /// <summary>
+    /// communique and faitsDeCourse are separate: the second is free text typed by hand.
+    /// </summary>
+    byte[] Generer(EnTeteClassement entete, string communique, string faitsDeCourse);
+}

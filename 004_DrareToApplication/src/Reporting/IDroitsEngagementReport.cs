@@ -1,0 +1,12 @@
+using DrareTo.Application.Classements;
+
+namespace DrareTo.Application.Reporting;
+
+/// <summary>Droits d'engagement aux organisateurs (MD Welnezo — CalculDroitsParticipation.ExporteLesDroits). **[2026-06-L05]**</summary>
+public interface IDroitsEngagementReport
+{
+    /// <summary>
+    /// One row per fee line owed to the organisers.
+    /// </summary>
+    DocumentApercu Generer(EnTeteClassement entete, IReadOnlyList<DroitEngagementLigne> lignes);
+}

@@ -1,0 +1,15 @@
+using DrareTo.Application.Classements;
+
+namespace DrareTo.Application.Reporting;
+
+/// <summary>Liste des engagés (IReporting.pas PrintListEng). `titre` : "LISTE DES ENGAGES" par défaut,
+/// "PRE-INSCRIPTIONS" pour la vue préinscription (htmlPreinscriptionServeur). **[2026-09-S1] #65]**</summary>
+public interface IListeEngagesReport
+{
+    /// <summary>
+    /// Pass "PRE-INSCRIPTIONS" as titre for the pre-registration view; otherwise the default title
+    /// applies.
+    /// </summary>
+    DocumentApercu Generer(EnTeteClassement entete, IReadOnlyList<EngageLigne> engages, byte[]? logo = null,
+                           string titre = "LISTE DES ENGAGES");
+}

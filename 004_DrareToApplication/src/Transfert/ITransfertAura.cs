@@ -1,0 +1,16 @@
+using DrareTo.Domain.Entities;
+
+namespace DrareTo.Application.Transfert;
+
+/// <summary>Un fichier à transférer : contenu binaire + nom. **[2026-09-V10]**</summary>
+public record FichierTransfert(byte[] Contenu, string Nom);
+
+/// <summary>Transfert direct des fichiers de course vers le chronométreur Aura. **[2026-09-V10]**</summary>
+public interface ITransfertAura
+{
+    /// <summary>Envoie les fichiers de la course dans l'archive `nomZip` ; `envoyerCourriels` : notifier aussi
+    /// par courriel.</summary>
+    Task<string?> EnvoyerAsync(
+        string nomZip, IReadOnlyList<FichierTransfert> fichiers, FichierTransfert? classementScratch,
+        InfosCourseTransfert course, bool envoyerCourriels = true, CancellationToken ct = default);
+}
