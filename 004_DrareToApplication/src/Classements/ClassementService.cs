@@ -83,7 +83,7 @@ public sealed class ClassementService : IClassementService
     private static CoureurArrivee ProjeterNonPartant(Engagement e) => new(
         EngagementId: e.Id,
         Dossard: e.Dossard,
-        NomComplet: $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim(),
+        Nom: $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim(),
         Club: e.Licencie?.Club?.Nom ?? string.Empty,
         Categorie: e.Categorie,
         Serie: e.Serie,
@@ -113,7 +113,7 @@ public sealed class ClassementService : IClassementService
             .Select((r, i) => new CoureurArrivee(
                 EngagementId: r.EngagementId,
                 Dossard: r.Engagement.Dossard,
-                NomComplet: $"{r.Engagement.Licencie?.Nom} {r.Engagement.Licencie?.Prenom}".Trim(),
+                Nom: $"{r.Engagement.Licencie?.Nom} {r.Engagement.Licencie?.Prenom}".Trim(),
                 Club: r.Engagement.Licencie?.Club?.Nom ?? string.Empty,
                 Categorie: r.Engagement.Categorie,
                 Serie: r.Engagement.Serie,
@@ -180,7 +180,7 @@ public sealed class ClassementService : IClassementService
         CoureurArrivee c = new(
             EngagementId: e.Id,
             Dossard: e.Dossard,
-            NomComplet: $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim(),
+            Nom: $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim(),
             Club: e.Licencie?.Club?.Nom ?? string.Empty,
             Categorie: e.Categorie,
             Serie: e.Serie,
@@ -195,7 +195,7 @@ public sealed class ClassementService : IClassementService
 
     /// <summary>
     /// Calcule le classement par équipe depuis le scratch déjà classé ; vide si la course
-    /// ne classe pas les équipes. Mode Temps si <c>ClassementEquipeParTemps</c>, sinon Scm.
+    /// ne classe pas les équipes. Mode Temps si <c>ClassementEquipeParTemps</c>, sinon Points.
     /// <c>ClassementEquipeNbCoureurs</c> fixe le nombre de coureurs retenus (défaut 3).
     /// </summary>
     private static IReadOnlyList<LigneClassementEquipe> CalculerEquipes(Course course, IReadOnlyList<LigneClassement> scratch)
@@ -207,7 +207,7 @@ public sealed class ClassementService : IClassementService
 
         // A team size of zero or less falls back to 3 riders.
         int nb = course.ClassementEquipeNbCoureurs > 0 ? course.ClassementEquipeNbCoureurs : 3;
-        ModeEquipe mode = course.ClassementEquipeParTemps ? ModeEquipe.Temps : ModeEquipe.Scm;
+        ModeEquipe mode = course.ClassementEquipeParTemps ? ModeEquipe.Temps : ModeEquipe.Points;
         return MoteurClassement.ClasserEquipe(scratch, mode, nb);
     }
 }

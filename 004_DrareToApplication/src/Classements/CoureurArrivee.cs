@@ -1,6 +1,4 @@
 using DrareTo.Domain.Enums;
-using DrareTo.Domain.Interfaces;
-using DrareTo.Domain.Models;
 
 namespace DrareTo.Application.Classements;
 

@@ -1,5 +1,4 @@
 using DrareTo.Domain.Enums;
-using DrareTo.Domain.Models;
 
 namespace DrareTo.Application.Classements;
 

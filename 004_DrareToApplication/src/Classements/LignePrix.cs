@@ -1,6 +1,3 @@
-using DrareTo.Domain.Models;
-using DrareTo.Timing;
-
 namespace DrareTo.Application.Classements;
 
 /// <summary>

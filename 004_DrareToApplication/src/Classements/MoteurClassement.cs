@@ -10,7 +10,7 @@ public static class MoteurClassement
     /// Only starters and classified riders enter a ranking; DNS, DNF, DSQ and OTL riders are always
     /// filtered out before ranks are assigned.
     /// </summary>
-    public static bool EstClassable(StatutCoureur statut) => statut is StatutCoureur.Partant or StatutCoureur.Classe;
+    public static bool EstClassable(StatutCoureur statut) => statut is StatutCoureur.EnCourse or StatutCoureur.Classe;
 
     /// <summary>
     /// Classifiable statuses map to an empty code, so a report can print the code column blank for
@@ -18,20 +18,20 @@ public static class MoteurClassement
     /// </summary>
     public static string CodeStatut(StatutCoureur statut) => statut switch
     {
-        StatutCoureur.Dns => "DNS",
-        StatutCoureur.Dnf => "DNF",
-        StatutCoureur.Dsq => "DSQ",
-        StatutCoureur.Otl => "OTL",
+        StatutCoureur.NonPartant => "DNS",
+        StatutCoureur.Abandon => "DNF",
+        StatutCoureur.HorsCourse => "DSQ",
+        StatutCoureur.HorsDelais => "OTL",
         _ => string.Empty,
     };
 
     /// <summary>Ordre d'affichage pour les non-classés : CliP (OTL) → DNS → DNF → DSQ.</summary>
     public static int OrdreStatut(StatutCoureur statut) => statut switch
     {
-        StatutCoureur.Otl => 0,
-        StatutCoureur.Dns => 1,
-        StatutCoureur.Dnf => 2,
-        StatutCoureur.Dsq => 3,
+        StatutCoureur.HorsDelais => 0,
+        StatutCoureur.NonPartant => 1,
+        StatutCoureur.Abandon => 2,
+        StatutCoureur.HorsCourse => 3,
         _ => 4,
     };
 

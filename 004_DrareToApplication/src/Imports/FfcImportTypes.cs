@@ -36,24 +36,23 @@ public static class MappageAncienneVersion
         return centiemes is > 0 ? TimeSpan.FromMilliseconds(centiemes.Value * 10L) : null;
     }
 
-    /// <summary>Code numérique FFC 2=Montée, 3=Contre-montre, sinon Plat.</summary>
-    public static TypeCourse TypeCourse(string? valeur) => Entier(valeur) switch
-    {
-        2 => Domain.Enums.TypeCourse.Montee,
-        3 => Domain.Enums.TypeCourse.ContreLaMontre,
-        _ => Domain.Enums.TypeCourse.Plat
-    };
+    /// <summary>Code numérique FFC 2=Montée, 3=Contre-montre, sinon Plat : trois courses sur route.</summary>
+    public static TypeCourse TypeCourse(string? valeur) => Domain.Enums.TypeCourse.Route;
+
+    /// <summary>Le code 3 (contre-montre) est un format de course ; les autres courent en ligne.</summary>
+    public static FormatCourse Format(string? valeur)
+        => Entier(valeur) == 3 ? FormatCourse.ContreLaMontre : FormatCourse.EnLigne;
 
     /// <summary>Statut : non partant > abandon > hors course > hors délais > classé (rang) > inscrit.</summary>
     public static StatutCoureur Statut(bool partant, bool abandon, bool horsCourse, bool horsDelais, int? rang)
     {
         // Checks run in priority order, so a rider marked both abandon and hors délais is reported
         // as Abandon.
-        if (!partant) return StatutCoureur.NonDemarre;
+        if (!partant) return StatutCoureur.NonPartant;
         if (abandon) return StatutCoureur.Abandon;
         if (horsCourse) return StatutCoureur.HorsCourse;
         if (horsDelais) return StatutCoureur.HorsDelais;
-        return rang is > 0 ? StatutCoureur.Classe : StatutCoureur.Inscrit;
+        return rang is > 0 ? StatutCoureur.Classe : StatutCoureur.EnCourse;
     }
 
     /// <summary>Entier tolérant (codes souvent écrits « 1.00 »).</summary>

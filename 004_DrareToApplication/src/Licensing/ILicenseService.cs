@@ -1,9 +1,7 @@
-using DrareTo.Domain.Licensing;
-
 namespace DrareTo.Application.Licensing;
 
 /// <summary>
-/// Service applicatif de la licence (addendum) : vérifie via <see cref="ILicenseValidator"/> le
+/// Service applicatif de la licence (addendum) : vérifie via <c>FileLicenseService</c> le
 /// fichier posé dans le dossier de l'application ou le secret de poste, expose l'état, le jeton
 /// et les garde-fous de la version libre (3 courses, 10 engagés, épreuves hors AURA).
 /// </summary>

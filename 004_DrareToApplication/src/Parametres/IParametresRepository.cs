@@ -8,9 +8,9 @@ public interface IParametresRepository
     /// <summary>
     /// Single settings row for the organisation, so there is no id to pass.
     /// </summary>
-    Task<Parametres> GetAsync(CancellationToken ct = default);
+    Task<Domain.Entities.Parametres> GetAsync(CancellationToken ct = default);
     /// <summary>
     /// Overwrites the single settings row.
     /// </summary>
-    Task SaveAsync(Parametres parametres, CancellationToken ct = default);
+    Task SaveAsync(Domain.Entities.Parametres parametres, CancellationToken ct = default);
 }

@@ -187,7 +187,7 @@ public sealed class PassageProcessor
         // eligible for its first passage again.
         _dejaPasse.TryAdd(cleDejaPasse, 0);
 
-        var outcome = engagement is null ? PassageOutcome.Orphan : PassageOutcome.Recorded;
+        var outcome = engagement is null ? PassageOutcome.SavedUnknownTransponder : PassageOutcome.Saved;
         // Raised synchronously on the processing loop, so a slow or throwing handler delays or
         // fails this frame and blocks its acknowledgement.
         PassageProcessed?.Invoke(this, new PassageProcessedEventArgs
@@ -215,12 +215,12 @@ public sealed class PassageProcessor
         };
 
     /// <summary>
-    /// Any unrecognised loop type, including future ones, falls back to the main loop.
+    /// Any unrecognised loop type, including future ones, falls back to an unknown loop.
     /// </summary>
     private static TypeBoucle MapBoucle(BoucleType boucle) => boucle switch
     {
-        BoucleType.Aux => TypeBoucle.Aux,
-        BoucleType.Mixte => TypeBoucle.Mixte,
-        _ => TypeBoucle.Principale,
+        BoucleType.Start => TypeBoucle.Start,
+        BoucleType.Box => TypeBoucle.Box,
+        _ => TypeBoucle.Inconnue,
     };
 }

@@ -1,5 +1,3 @@
-using DrareTo.Domain.Inscriptions;
-
 namespace DrareTo.Application.Reporting;
 
 /// <summary>

@@ -29,8 +29,8 @@ public sealed record RepartitionDroits(
         var lignes = engages.Select(e => (e, ligne: LigneDe(e))).ToList();
 
         // Dans les courses de type 3, la catégorie « accès » est regroupée avec U19-Sen lorsqu'il y a d'autres catégories.
-        bool accessRegroupe = (type == TypeCourse.Type3Vert || type == TypeCourse.Type3Jaune)
-            && lignes.Any(x => x.ligne != Ligne.Access);
+        // La course ne porte pas ce type (TypeCourse est la discipline) : aucune n'est de type 3.
+        bool accessRegroupe = false;
 
         int u1517 = 0, u19Sen = 0, access = 0, ecoles = 0;
         foreach (var (_, ligne) in lignes)
