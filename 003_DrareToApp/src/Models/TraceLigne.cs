@@ -2,9 +2,6 @@ using System.Globalization;
 
 namespace DrareTo.App.Models;
 
-/// <summary>Sens d'une trame dans la trace du bac.</summary>
-public enum SensTrame { Rx, Tx, Sys }
-
 /// <summary>Une ligne du protocole : ce qui a été reçu (RX), envoyé (TX) ou un évènement système.</summary>
 public sealed class TraceLigne
 {
@@ -21,7 +18,7 @@ public sealed class TraceLigne
     public string HeureTexte => Horodatage.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
     /// <summary>
-    /// Any value other than Rx or Tx, including Sys, shows as "SYS".
+    /// Any value other than Rx or Tx, including Systeme, shows as "SYS".
     /// </summary>
     public string SensTexte => Sens switch
     {

@@ -5,11 +5,6 @@ using DrareTo.Timing.Chrono;
 
 namespace DrareTo.App.ViewModels;
 
-/// <summary>Une ligne de l'onglet d'un tour (CLM) : rang, dossard, identité, temps,
-/// écart, vitesse.</summary>
-public sealed record ClmClasse(string Rang, int Dossard, string NomComplet, string Club,
-    string HeurePassage, string Ecart, string Vitesse);
-
 /// <summary>Un onglet de tour CLM : l'arrivée, ou les intermédiaires d'un circuit.</summary>
 public sealed partial class OngletTour : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
 {

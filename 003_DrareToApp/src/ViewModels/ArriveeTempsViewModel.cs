@@ -1,7 +1,6 @@
 using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DrareTo.App.Services;
 
 namespace DrareTo.App.ViewModels;
 

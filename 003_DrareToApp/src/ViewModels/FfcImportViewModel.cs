@@ -7,26 +7,6 @@ using DrareTo.Application.Imports;
 namespace DrareTo.App.ViewModels;
 
 /// <summary>
-/// Une ligne éditable : l’engagé proposé, avec sa catégorie/série choisies (pré-remplies d’après l’âge et
-/// le profil) et le montant reporté depuis l’export.
-/// </summary>
-public partial class FfcImportRow : ObservableObject
-{
-    public string Nom { get; init; } = string.Empty;
-    public string Prenom { get; init; } = string.Empty;
-    public string Club { get; init; } = string.Empty;
-    public string LicenceFfc { get; init; } = string.Empty;
-    public string UciId { get; init; } = string.Empty;
-    public int? Age { get; init; }
-    /// <summary>Catégorie du FFC (U11G, U13F…) — repère.</summary>
-    public string CategorieImport { get; init; } = string.Empty;
-    public decimal Montant { get; init; }
-
-    [ObservableProperty] private string _categorie = string.Empty;
-    [ObservableProperty] private string _serie = string.Empty;
-}
-
-/// <summary>
 /// Aperçu du fichier FFC, avec attribution de catégorie/série comme l’inscription en ligne et montant.
 /// </summary>
 public partial class FfcImportViewModel : ObservableObject

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
 using DrareTo.App.Hosting;
 using DrareTo.Application.Depart;
-using DrareTo.Application.Resultats;
 using DrareTo.Domain.Enums;
 
 namespace DrareTo.App.ViewModels;

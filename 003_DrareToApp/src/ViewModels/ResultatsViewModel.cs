@@ -2,11 +2,6 @@ using System.Globalization;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DrareTo.Application.Arrivees;
-using DrareTo.Application.Inscriptions;
-using DrareTo.Domain.Arrivees;
-using DrareTo.Domain.Chronometrage;
-using DrareTo.Domain.Classements;
 
 namespace DrareTo.App.ViewModels;
 

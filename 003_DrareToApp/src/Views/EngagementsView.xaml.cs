@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Media;
 
 using DrareTo.App.ViewModels;
 using DrareTo.Domain.Entities;
@@ -119,5 +120,16 @@ public partial class EngagementsView : UserControl
         {
             vm.ModifierCommand.Execute(null);
         }
+    }
+
+    /// <summary>Premier ancêtre de type <typeparamref name="T"/> dans l'arbre visuel, ou <c>null</c>.</summary>
+    private static T? Ancetre<T>(DependencyObject? element) where T : DependencyObject
+    {
+        // Les éléments de texte (Run…) ne sont pas visuels : on remonte alors par l'arbre logique.
+        while (element is not null and not T)
+            element = element is Visual or System.Windows.Media.Media3D.Visual3D
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
+        return element as T;
     }
 }
