@@ -72,7 +72,7 @@ public sealed class DialogService : IDialogService
     /// The outer nullable marks cancellation, so a confirmed null time stays distinct from a
     /// cancel.
     /// </summary>
-    public (TimeSpan? Resultat, int ToursDeRetard)? EditerResultat(
+    public (TimeSpan? Temps, int ToursDeRetard)? EditerResultat(
         string coureur, TimeSpan? temps, int toursDeRetard)
     {
         var vm = _services.GetRequiredService<ResultatEditViewModel>();
@@ -96,7 +96,7 @@ public sealed class DialogService : IDialogService
     /// <summary>
     /// Valide separates a confirmed empty distance (true, null) from a cancel (false, null).
     /// </summary>
-    public (bool Valide, double? Resultat) EditerDistance(double? kmActuel)
+    public (bool Valide, double? Km) EditerDistance(double? kmActuel)
     {
         var vm = _services.GetRequiredService<DistanceEditViewModel>();
         vm.Init(kmActuel);

@@ -61,10 +61,10 @@ public interface IDialogService
     /// </summary>
     IDisposable AfficherAttente(string message);
     void OuvrirAPropos();
-    /// <summary>Demande la clé d'activation et ses options. <c>null</c> = abandon.</summary>
-    (string Cle, bool Accueillant, bool TimingLive)? SaisirCleActivation();
-    /// <summary>Formulaire de demande de licence : SIREN, SIRET, adresse, email. <c>null</c> = abandon.</summary>
-    (string Siren, string Siret, string Adresse, string Email)? SaisirDemandeLicence();
+    /// <summary>Demande la clé d'activation, ou une demande de licence, ou la révocation. <c>null</c> = abandon.</summary>
+    (string? Cle, bool Demande, bool Revocation)? SaisirCleActivation();
+    /// <summary>Formulaire de demande de licence : titulaire, email, téléphone, dongle. <c>null</c> = abandon.</summary>
+    (string Titulaire, string Email, string Telephone, string Dongle)? SaisirDemandeLicence();
     /// <summary>Aperçu d'import FFC.</summary>
     bool ImporterFfc(int courseId, FfcImportApercu apercu, IEnumerable<string> categories, IEnumerable<string> series);
     /// <summary>Éditeur d'engagement manuel.</summary>

@@ -208,7 +208,7 @@ public sealed partial class ModeCaptures
 
         Course? meilleure = null;
         var meilleurNombre = -1;
-        foreach (var c in courses.Where(c => c.Format == FormatCourse.ContreLaMontreIndividuel))
+        foreach (var c in courses.Where(c => c.Format == FormatCourse.ContreLaMontre))
         {
             var n = (await engagements.GetByCourseAsync(c.Id)).Count;
             // Because the starting count is -1, a time-trial race with zero engagements is still
@@ -277,7 +277,7 @@ public sealed partial class ModeCaptures
         var abrev = AbreviationsReference.Construire(await references.GetCategoriesAsync(),
             await references.GetSeriesAsync());
         return _services.GetRequiredService<IClassementReport>().Generer(entete, classement,
-            false, SectionsClassement.Toutes, false, false, false, abrev);
+            false, SectionsClassement.Tout, false, false, false, abrev);
     }
 
     /// <summary>

@@ -118,7 +118,7 @@ public partial class AncienImportViewModel : ObservableObject, IDisposable
                     Nom = c.Nom,
                     DateAffichee = c.Date?.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) ?? string.Empty,
                     Lieu = c.Lieu,
-                    TypeAffiche = c.Type switch { DrareTo.Domain.Enums.TypeCourse.Cyclocross => "Cyclo-cross", DrareTo.Domain.Enums.TypeCourse.Vtt => "VTT", _ => "Route" },
+                    TypeAffiche = c.Type switch { DrareTo.Domain.Enums.TypeCourse.CycloCross => "Cyclo-cross", DrareTo.Domain.Enums.TypeCourse.VTT => "VTT", _ => "Route" },
                     CodeEpreuve = c.CodeEpreuve,
                     NbEngagements = c.NbEngagements,
                     NbResultats = c.NbResultats,

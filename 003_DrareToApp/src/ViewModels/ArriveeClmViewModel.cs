@@ -335,7 +335,7 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
     private Task HorsCourseAsync() => DeclarerAsync(StatutCoureur.HorsCourse, "hors course");
 
     [RelayCommand]
-    private Task HorsDelaiAsync() => DeclarerAsync(StatutCoureur.HorsDelai, "hors délai");
+    private Task HorsDelaiAsync() => DeclarerAsync(StatutCoureur.HorsDelais, "hors délai");
 
     /// <summary>Annuler le pointage du tour d'un coureur sélectionné DANS son onglet (les
     /// temps enregistrés deviennent modifiables : on pointe à nouveau ce tour).</summary>
@@ -411,7 +411,7 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
     public ClmEnCourse? Trouver(int dossard) => EnCourse.FirstOrDefault(c => c.Dossard == dossard);
 
     /// <summary>Enregistre le passage au tour donné à l'heure donnée pour le dossard (validation contextuelle, puis résultat au dernier tour).</summary>
-    public async Task<(bool Ok, string Message)> EnregistrerPassageAsync(int dossard, int numeroPassage, TimeSpan heure)
+    public async Task<(bool Enregistre, string? Erreur)> EnregistrerPassageAsync(int dossard, int numeroPassage, TimeSpan heure)
     {
         // Only riders in the list still to be ranked are accepted, so a ranked or out-of-race
         // rider cannot receive a passage.
@@ -434,7 +434,7 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
             TempsPassageEnregistre = heure,
             HorodatageReception = DateTime.UtcNow,
             NumeroTour = numeroPassage,
-            Boucle = TypeBoucle.Lap,
+            Boucle = TypeBoucle.Inconnue,
             Manuel = true,
         };
         // A false return is reported as a duplicate passage for this rider at this time.
@@ -572,7 +572,7 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
     {
         DrareTo.Domain.Enums.TypeCourse.Route => "Route",
         DrareTo.Domain.Enums.TypeCourse.CycloCross => "Cyclo-cross",
-        DrareTo.Domain.Enums.TypeCourse.Vtt => "VTT",
+        DrareTo.Domain.Enums.TypeCourse.VTT => "VTT",
         _ => type.ToString(),
     };
 

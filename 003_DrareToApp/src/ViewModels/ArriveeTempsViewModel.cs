@@ -42,7 +42,7 @@ public partial class ArriveeTempsViewModel : ObservableObject
     /// <summary>Confirmation lisible du dossard saisi (nom — équipe du coureur).</summary>
     public string CoureurAffiche =>
         int.TryParse(Dossard, out int d) && _sink.PartantsParDossard.TryGetValue(d, out var c)
-            ? $"{c.Nom} — {c.Equipe}"
+            ? $"{c.Coureur} — {c.Club}"
             : "—";
 
     /// <param name="dossard">Dossard à pré-remplir ; null = vide.</param>

@@ -195,7 +195,7 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
             TempsPassage = temps,
             HorodatageReception = DateTime.UtcNow,
             NumeroTour = 1,
-            Boucle = TypeBoucle.Normale,
+            Boucle = TypeBoucle.Inconnue,
             Manuel = true
         });
 

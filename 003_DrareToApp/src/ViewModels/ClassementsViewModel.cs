@@ -123,7 +123,7 @@ public partial class ClassementsViewModel(ICourseRepository courses, IClassement
     {
         StatutCoureur.Abandon => "Abandon",
         StatutCoureur.HorsCourse => "Hors course",
-        StatutCoureur.HorsDelai => "Hors délai",
+        StatutCoureur.HorsDelais => "Hors délai",
         StatutCoureur.NonPartant => "Non-partant",
         _ => statut.ToString()
     };

@@ -86,8 +86,8 @@ public partial class CommuniqueViewModel(ICourseRepository courses, ICommuniqueR
     private static string LibelleDiscipline(DrareTo.Domain.Enums.TypeCourse type) => type switch
     {
         DrareTo.Domain.Enums.TypeCourse.Route => "Route",
-        DrareTo.Domain.Enums.TypeCourse.Cyclocross => "Cyclo-cross",
-        DrareTo.Domain.Enums.TypeCourse.Vtt => "VTT",
+        DrareTo.Domain.Enums.TypeCourse.CycloCross => "Cyclo-cross",
+        DrareTo.Domain.Enums.TypeCourse.VTT => "VTT",
         _ => type.ToString()
     };
 }

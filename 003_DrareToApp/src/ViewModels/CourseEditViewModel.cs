@@ -96,8 +96,8 @@ public partial class CourseEditViewModel : ObservableObject
     public bool EstEnLigne { get => Format == FormatCourse.EnLigne; set { if (value) Format = FormatCourse.EnLigne; } }
     public bool EstContreLaMontre { get => Format == FormatCourse.ContreLaMontre; set { if (value) Format = FormatCourse.ContreLaMontre; } }
     public bool EstRoute { get => Type == TypeCourse.Route; set { if (value) Type = TypeCourse.Route; } }
-    public bool EstVtt { get => Type == TypeCourse.Vtt; set { if (value) Type = TypeCourse.Vtt; } }
-    public bool EstCyclo { get => Type == TypeCourse.Cyclo; set { if (value) Type = TypeCourse.Cyclo; } }
+    public bool EstVtt { get => Type == TypeCourse.VTT; set { if (value) Type = TypeCourse.VTT; } }
+    public bool EstCyclo { get => Type == TypeCourse.CycloCross; set { if (value) Type = TypeCourse.CycloCross; } }
 
     [ObservableProperty] private string _message = string.Empty;
 
@@ -510,12 +510,12 @@ public partial class CourseEditViewModel : ObservableObject
         new(RoleOfficiel.Titulaire1, "Titulaire 1"),
         new(RoleOfficiel.Titulaire2, "Titulaire 2"),
         new(RoleOfficiel.JugeArrivee, "Juge à l'arrivée"),
-        new(RoleOfficiel.Commissaire1, "Commissaire moto 1"),
-        new(RoleOfficiel.Commissaire2, "Commissaire moto 2"),
-        new(RoleOfficiel.Commissaire3, "Commissaire moto 3"),
+        new(RoleOfficiel.CommissaireMoto1, "Commissaire moto 1"),
+        new(RoleOfficiel.CommissaireMoto2, "Commissaire moto 2"),
+        new(RoleOfficiel.CommissaireMoto3, "Commissaire moto 3"),
         new(RoleOfficiel.Chronometreur1, "Chronométreur 1"),
         new(RoleOfficiel.Chronometreur2, "Chronométreur 2"),
-        new(RoleOfficiel.AntiDopage, "Inspecteur anti dopage")
+        new(RoleOfficiel.InspecteurAntidopage, "Inspecteur anti dopage")
     ];
 
     // ---------------- Profil / classement (article 22) ----------------

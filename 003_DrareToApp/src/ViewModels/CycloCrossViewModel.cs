@@ -131,9 +131,9 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
         var course = await _courses.GetAsync(CourseSelectionnee.Id);
         if (course != null) _decalages = DecalagesDepart.Construire(course.Categories, course.Series);
         var resultats = await _resultats.GetByCourseAsync(CourseSelectionnee.Id);
-        // Riders marked Abandon or DidNotFinish are left out of both the bib lookup and the
+        // Riders marked Abandon are left out of both the bib lookup and the
         // rebuilt standings, even if they have recorded passages.
-        var exclus = resultats.Where(r => r.Statut is StatutCoureur.Abandon or StatutCoureur.DidNotFinish)
+        var exclus = resultats.Where(r => r.Statut is StatutCoureur.Abandon)
             .Select(r => r.EngagementId).ToHashSet();
         var engagements = await _engagements.GetByCourseAsync(CourseSelectionnee.Id);
         foreach (var e in engagements)
@@ -235,7 +235,7 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
             TempsPassageEnregistre = temps,
             HorodatageReception = DateTime.UtcNow,
             NumeroTour = tour,
-            Boucle = TypeBoucle.ArriveeSansTour,
+            Boucle = TypeBoucle.Inconnue,
             Manuel = true,
         };
         // The passage is persisted before the in-memory row is updated, so a failing save leaves
@@ -251,7 +251,7 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
         if (CourseSelectionnee == null || _parDossard.Count == 0) return;
         // Exclusions are re-read here because statuses may have changed since the last load.
         var resultats = await _resultats.GetByCourseAsync(CourseSelectionnee.Id);
-        var exclus = resultats.Where(r => r.Statut is StatutCoureur.Abandon or StatutCoureur.DidNotFinish)
+        var exclus = resultats.Where(r => r.Statut is StatutCoureur.Abandon)
             .Select(r => r.EngagementId).ToHashSet();
         // One shared clock reading is used, so every rider added here gets the same lap time.
         var temps = _chrono.Elapsed(CourseSelectionnee.Id);
@@ -286,7 +286,7 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
         foreach (var row in Classement)
         {
             await _resultats.UpsertAsync(CourseSelectionnee.Id, row.EngagementId,
-                StatutCoureur.Finisher, row.DernierTempsValeur, row.Rang,
+                StatutCoureur.Classe, row.DernierTempsValeur, row.Rang,
                 toursTete - row.Tours, row.Tours);
         }
         // Other screens listening for this course reload, and so does this one through the

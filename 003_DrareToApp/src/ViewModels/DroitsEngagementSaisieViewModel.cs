@@ -109,8 +109,8 @@ public partial class DroitsEngagementSaisieViewModel : ObservableObject
     private static string LibelleDiscipline(TypeCourse type) => type switch
     {
         TypeCourse.Route => "Route",
-        TypeCourse.Cyclocross => "Cyclo-cross",
-        TypeCourse.Vtt => "VTT",
+        TypeCourse.CycloCross => "Cyclo-cross",
+        TypeCourse.VTT => "VTT",
         _ => type.ToString()
     };
 }

@@ -26,14 +26,14 @@ public partial class GrilleCxViewModel : ObservableObject, IAsyncLoad
 
     public IReadOnlyList<TypeGrilleItem> Types { get; } =
     [
-        new(TypeGrilleCx.Masculin, "Hommes seniors / U23"),
-        new(TypeGrilleCx.U19Masculin, "Hommes U19"),
-        new(TypeGrilleCx.U17Masculin, "Hommes U17"),
-        new(TypeGrilleCx.U15Masculin, "Hommes U15"),
-        new(TypeGrilleCx.Feminin, "Femmes seniors / U23"),
-        new(TypeGrilleCx.U19Feminin, "Femmes U19"),
-        new(TypeGrilleCx.U17Feminin, "Femmes U17"),
-        new(TypeGrilleCx.U15Feminin, "Femmes U15"),
+        new(TypeGrilleCx.HommesSeniorsU23, "Hommes seniors / U23"),
+        new(TypeGrilleCx.HommesU19, "Hommes U19"),
+        new(TypeGrilleCx.HommesU17, "Hommes U17"),
+        new(TypeGrilleCx.HommesU15, "Hommes U15"),
+        new(TypeGrilleCx.FemmesSeniorsU23, "Femmes seniors / U23"),
+        new(TypeGrilleCx.FemmesU19, "Femmes U19"),
+        new(TypeGrilleCx.FemmesU17, "Femmes U17"),
+        new(TypeGrilleCx.FemmesU15, "Femmes U15"),
         new(TypeGrilleCx.SansRanking, "Sans ranking"),
     ];
 
@@ -169,8 +169,8 @@ public partial class GrilleCxViewModel : ObservableObject, IAsyncLoad
     private static string LibelleDiscipline(Domain.Enums.TypeCourse type) => type switch
     {
         Domain.Enums.TypeCourse.Route => "Route",
-        Domain.Enums.TypeCourse.Cyclocross => "Cyclo-cross",
-        Domain.Enums.TypeCourse.Vtt => "VTT",
+        Domain.Enums.TypeCourse.CycloCross => "Cyclo-cross",
+        Domain.Enums.TypeCourse.VTT => "VTT",
         _ => type.ToString(),
     };
 

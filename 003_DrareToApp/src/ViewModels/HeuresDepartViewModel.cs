@@ -231,7 +231,7 @@ public partial class HeuresDepartViewModel : ObservableObject
     private static string LibelleDiscipline(TypeCourse type) => type switch
     {
         TypeCourse.Route => "Route",
-        TypeCourse.Cyclocross => "Cyclo-cross",
+        TypeCourse.CycloCross => "Cyclo-cross",
         TypeCourse.VTT => "VTT",
         _ => type.ToString()
     };

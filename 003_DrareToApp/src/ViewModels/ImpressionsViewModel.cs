@@ -82,10 +82,10 @@ public partial class ImpressionsViewModel : ObservableObject
 
     // ===== Classement par catégorie / série =====
 
-    [RelayCommand] private Task ParCategorie() => AfficherClassementAsync("Par catégorie", demanderTours: true, sections: SectionsClassement.Categorie | SectionsClassement.HorsClassement);
-    [RelayCommand] private Task ParSerie() => AfficherClassementAsync("Par série", demanderTours: true, sections: SectionsClassement.Serie | SectionsClassement.HorsClassement);
-    [RelayCommand] private Task ParCategoriesSeries() => AfficherClassementAsync("Par catégorie / série", demanderTours: true, sections: SectionsClassement.Categorie | SectionsClassement.Serie | SectionsClassement.HorsClassement, serieAvantCategorie: false, imbrique: true);
-    [RelayCommand] private Task ParSeriesCategories() => AfficherClassementAsync("Par série / catégorie", demanderTours: true, sections: SectionsClassement.Categorie | SectionsClassement.Serie | SectionsClassement.HorsClassement, serieAvantCategorie: true, imbrique: true);
+    [RelayCommand] private Task ParCategorie() => AfficherClassementAsync("Par catégorie", demanderTours: true, sections: SectionsClassement.Categories | SectionsClassement.HorsClassement);
+    [RelayCommand] private Task ParSerie() => AfficherClassementAsync("Par série", demanderTours: true, sections: SectionsClassement.Series | SectionsClassement.HorsClassement);
+    [RelayCommand] private Task ParCategoriesSeries() => AfficherClassementAsync("Par catégorie / série", demanderTours: true, sections: SectionsClassement.Categories | SectionsClassement.Series | SectionsClassement.HorsClassement, serieAvantCategorie: false, imbrique: true);
+    [RelayCommand] private Task ParSeriesCategories() => AfficherClassementAsync("Par série / catégorie", demanderTours: true, sections: SectionsClassement.Categories | SectionsClassement.Series | SectionsClassement.HorsClassement, serieAvantCategorie: true, imbrique: true);
     [RelayCommand] private Task ParEquipe() => AfficherEquipeAsync("Par équipe");
 
     [RelayCommand] private Task ScratchPresse() => AfficherPresseAsync("Scratch pour la presse");
@@ -102,7 +102,7 @@ public partial class ImpressionsViewModel : ObservableObject
         var comptes = classement.Scratch.Select(l => l.Coureur.EngagementId)
             .Concat(classement.HorsClassement.Select(c => c.EngagementId))
             .ToHashSet();
-        return engages.Any(e => e.Statut != StatutCoureur.ForfaitAdministratif && !comptes.Contains(e.Id));
+        return engages.Any(e => e.Statut != StatutCoureur.NonPartant && !comptes.Contains(e.Id));
     }
 
     /// <summary>
@@ -148,7 +148,7 @@ public partial class ImpressionsViewModel : ObservableObject
             var classement = await _classementService.CalculerAsync(course.Id);
             var engages = await _engagements.GetByCourseAsync(course.Id);
             var officieux = EstOfficieux(classement, engages);
-            if (course.Format == FormatCourse.ClmIndividuel)
+            if (course.Format == FormatCourse.ContreLaMontre)
             {
                 await AfficherClassementClmAsync(titre, course, classement, officieux);
                 return;
@@ -488,7 +488,7 @@ public partial class ImpressionsViewModel : ObservableObject
             var classement = await _classementService.CalculerAsync(course.Id);
             var engages = await _engagements.GetByCourseAsync(course.Id);
             var officieux = EstOfficieux(classement, engages);
-            if (course.Format == FormatCourse.ClmIndividuel)
+            if (course.Format == FormatCourse.ContreLaMontre)
             {
                 await AfficherClassementClmAsync(titre, course, classement, officieux, DecoupageClm(sections, serieAvantCategorie, imbrique));
                 return;
@@ -513,8 +513,8 @@ public partial class ImpressionsViewModel : ObservableObject
     /// </summary>
     private static DecoupageClassementClm DecoupageClm(SectionsClassement sections, bool serieAvantCategorie, bool imbrique)
     {
-        var parCategorie = sections.HasFlag(SectionsClassement.Categorie);
-        var parSerie = sections.HasFlag(SectionsClassement.Serie);
+        var parCategorie = sections.HasFlag(SectionsClassement.Categories);
+        var parSerie = sections.HasFlag(SectionsClassement.Series);
 
         if (parCategorie && parSerie && imbrique)
         {
@@ -684,8 +684,8 @@ public partial class ImpressionsViewModel : ObservableObject
     private static string LibelleDiscipline(TypeCourse type) => type switch
     {
         TypeCourse.Route => "Route",
-        TypeCourse.Cyclocross => "Cyclo-cross",
-        TypeCourse.Vtt => "VTT",
+        TypeCourse.CycloCross => "Cyclo-cross",
+        TypeCourse.VTT => "VTT",
         _ => type.ToString(),
     };
 }

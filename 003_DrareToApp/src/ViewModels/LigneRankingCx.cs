@@ -48,5 +48,5 @@ public sealed partial class LigneRankingCx : ObservableObject
 
     /// <summary>Vrai si l'analyse contient des entrées et que le statut permet la publication.</summary>
     public bool APublier => Analyse?.Entrees is { Count: >0 }
-        && Statut is StatutRankingCx.Nouveau or StatutRankingCx.AJour;
+        && Statut is StatutRankingCx.Pret;
 }

@@ -67,7 +67,7 @@ public partial class PartantsViewModel : ObservableObject, IAsyncLoad
                 Dossard = e.Dossard,
                 Nom = ((e.Licencie?.Nom ?? string.Empty) + " " + (e.Licencie?.Prenom ?? string.Empty)).Trim(),
                 Club = e.Licencie?.Club?.Nom ?? string.Empty,
-                EstPartant = e.Statut != Domain.Enums.StatutCoureur.DNS
+                EstPartant = e.Statut != Domain.Enums.StatutCoureur.NonPartant
             };
             // Each row saves on its own checkbox change; the handler is attached only after the
             // initial values are set, so loading never triggers a save.

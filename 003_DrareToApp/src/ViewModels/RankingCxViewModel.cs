@@ -232,7 +232,7 @@ public partial class RankingCxViewModel : ObservableObject
             var nombre = analyse.Entrees.Count.ToString(CultureInfo.CurrentCulture);
             // A file that reads but has warnings is marked Erreur. It keeps its analysis so the
             // riders can still be previewed.
-            ligne.Statut = analyse.Alertes.Count > 0 ? StatutRankingCx.Erreur : StatutRankingCx.PretAPublier;
+            ligne.Statut = analyse.Alertes.Count > 0 ? StatutRankingCx.Erreur : StatutRankingCx.Pret;
             ligne.Etat = analyse.Alertes.Count > 0 ? nombre + " coureurs — voir remarques" : nombre + " coureurs — prêt";
             Message = $"{ligne.Fichier.Libelle} : {nombre} coureur(s) lu(s) dans {ligne.NomLocal}.";
         }

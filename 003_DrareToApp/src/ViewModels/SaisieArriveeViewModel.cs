@@ -102,7 +102,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         {
             // Non-starters appear in none of the four lists. They only reach the export, through
             // the non-classed section.
-            if (e.Statut == StatutCoureur.DNS) continue;
+            if (e.Statut == StatutCoureur.NonPartant) continue;
             var nom = $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim();
             var club = e.Licencie?.Club?.Nom ?? string.Empty;
             // An entry with no stored result is still waiting to be classed. Any stored status
@@ -203,10 +203,10 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
 
         // Abandons, hors-course et non-partants, triés par statut puis dossard.
         var horsListe = engagements.Values
-            .Select(e => (engage: e, statut: e.Statut == StatutCoureur.DNS
-                ? StatutCoureur.DNS
+            .Select(e => (engage: e, statut: e.Statut == StatutCoureur.NonPartant
+                ? StatutCoureur.NonPartant
                 : _resultatParEngagement.TryGetValue(e.Id, out var r) ? r.Statut : default(StatutCoureur)))
-            .Where(x => x.statut is StatutCoureur.Abandon or StatutCoureur.HorsCourse or StatutCoureur.DNS)
+            .Where(x => x.statut is StatutCoureur.Abandon or StatutCoureur.HorsCourse or StatutCoureur.NonPartant)
             .OrderBy(x => MoteurClassement.OrdreStatut(x.statut))
             .ThenBy(x => x.engage.Dossard);
         foreach (var (engage, statut) in horsListe)
@@ -309,7 +309,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
     public int PlaceSuivante => Classement.Count + 1;
 
     /// <summary>Coureurs encore à classer : dossard → (nom, club).</summary>
-    public IReadOnlyDictionary<int, (string Nom, string Club)> PartantsParDossard
+    public IReadOnlyDictionary<int, (string Coureur, string Club)> PartantsParDossard
         => Partants.ToDictionary(p => p.Dossard, p => (p.Nom, p.Club));
 
     /// <summary>Temps du vainqueur (meilleur temps classé sans tour de retard).</summary>

@@ -405,7 +405,7 @@ public partial class ShellViewModel : ObservableObject
         {
             var course = await _courseRepo.GetAsync(_session.ActiveCourseId);
             if (course is null) { Message = "Course introuvable."; return; }
-            if (!course.Officiels.Any(o => o.Role == RoleOfficiel.PresidentJury && !string.IsNullOrWhiteSpace(o.NomPrenom)))
+            if (!course.Officiels.Any(o => o.Role == RoleOfficiel.President && !string.IsNullOrWhiteSpace(o.NomPrenom)))
             { Message = "Transfert impossible : aucun président de jury renseigné (Arbitres)."; return; }
 
             Message = string.Empty;
@@ -422,7 +422,7 @@ public partial class ShellViewModel : ObservableObject
                     var clm = (await _resultatRepo.GetByCourseAsync(course.Id)).Any(r => r.NombreDeTours > 0);
                     var abrevTransfert = await AbreviationsAsync();
                     var classementPdf = _classementReport.Generer(entete, classement, clm,
-                        SectionsClassement.Scratch | SectionsClassement.Abandons, abrev: abrevTransfert).Pdf;
+                        SectionsClassement.Scratch | SectionsClassement.HorsClassement, abrev: abrevTransfert).Pdf;
                     var ciclexlsx = ConstruireCicle(course, classement, engages);
                     // Fiche de reversement des droits d'engagement, jointe uniquement pour AURA.
                     var reversementPdf = aura
@@ -448,7 +448,7 @@ public partial class ShellViewModel : ObservableObject
                         course.Date,
                         course.Nom,
                         course.Lieu,
-                        course.Format == FormatCourse.Chrono ? "CLM" : LibelleDiscipline(course.Type),
+                        course.Format == FormatCourse.ContreLaMontre ? "CLM" : LibelleDiscipline(course.Type),
                         course.CodeEpreuve,
                         course.ClubOrganisateur?.Nom,
                         comiteCode,
@@ -542,14 +542,14 @@ public partial class ShellViewModel : ObservableObject
 
     private static string LibelleRole(RoleOfficiel role) => role switch
     {
-        RoleOfficiel.PresidentJury => "Président du jury",
-        RoleOfficiel.ArbitreTitulaire1 => "Arbitre titulaire 1",
-        RoleOfficiel.ArbitreTitulaire2 => "Arbitre titulaire 2",
+        RoleOfficiel.President => "Président du jury",
+        RoleOfficiel.Titulaire1 => "Arbitre titulaire 1",
+        RoleOfficiel.Titulaire2 => "Arbitre titulaire 2",
         RoleOfficiel.JugeArrivee => "Juge à l'arrivée",
-        RoleOfficiel.CommissaireMotoSuiveuse => "Commissaire moto 1",
-        RoleOfficiel.CommissaireMotoSuiveuse2 => "Commissaire moto 2",
-        RoleOfficiel.CommissaireMotoSuiveuse3 => "Commissaire moto 3",
-        RoleOfficiel.Chronometreur => "Chronométreur 1",
+        RoleOfficiel.CommissaireMoto1 => "Commissaire moto 1",
+        RoleOfficiel.CommissaireMoto2 => "Commissaire moto 2",
+        RoleOfficiel.CommissaireMoto3 => "Commissaire moto 3",
+        RoleOfficiel.Chronometreur1 => "Chronométreur 1",
         RoleOfficiel.Chronometreur2 => "Chronométreur 2",
         RoleOfficiel.InspecteurAntidopage => "Inspecteur antidopage",
         _ => role.ToString()
@@ -612,7 +612,7 @@ public partial class ShellViewModel : ObservableObject
     {
         TypeCourse.Route => "Route",
         TypeCourse.CycloCross => "Cyclo-cross",
-        TypeCourse.Vtt => "VTT",
+        TypeCourse.VTT => "VTT",
         _ => type.ToString()
     };
 
@@ -633,7 +633,7 @@ public partial class ShellViewModel : ObservableObject
         using (_dialogs.AfficherAttente("Envoi de la demande d'activation…"))
         {
             (ok, texte) = await Task.Run(
-                () => _activation.EnvoyerDemandeAsync(saisie.Value.Raison, saisie.Value.Contact, saisie.Value.CourseDebut, saisie.Value.CourseFin));
+                () => _activation.EnvoyerDemandeAsync(saisie.Value.Titulaire, saisie.Value.Email, saisie.Value.Telephone, saisie.Value.Dongle));
         }
         MessageBox.Show(texte, "Demande d'activation", MessageBoxButton.OK, ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
     }
@@ -643,8 +643,8 @@ public partial class ShellViewModel : ObservableObject
     {
         var saisie = _dialogs.SaisirCleActivation();
         if (saisie is null) return;
-        if (saisie.Value.Demander) { await DemanderLicenceAsync(); return; }
-        if (saisie.Value.Revoquer) { RevoquerLicence(); return; }
+        if (saisie.Value.Demande) { await DemanderLicenceAsync(); return; }
+        if (saisie.Value.Revocation) { RevoquerLicence(); return; }
         var brut = saisie.Value.Cle;
         if (string.IsNullOrWhiteSpace(brut)) return;
         LicenseInfo resultat;
@@ -898,7 +898,7 @@ public partial class ShellViewModel : ObservableObject
     {
         var course = await _courseRepo.GetAsync(_session.ActiveCourseId);
         CourseEstCycloCross = course is not null && course.Type == TypeCourse.CycloCross;
-        CourseEstClm = course is not null && course.Format == FormatCourse.Chrono;
+        CourseEstClm = course is not null && course.Format == FormatCourse.ContreLaMontre;
         var code = (course?.CodeEpreuve ?? string.Empty).Trim();
         AuraVisible = CommencePar("41");
         TransfertRegionSud = CommencePar("53");
