@@ -212,7 +212,7 @@ public partial class App : System.Windows.Application
         // Licence : liée à l'empreinte de la machine.
         var empreinteMachine = DrareTo.App.Hosting.MachineIdentite.Empreinte();
         services.AddSingleton<DrareTo.Application.Licensing.ILicenseService>(_ =>
-            new DrareTo.Infrastructure.Licensing.FileLicenseService(empreinte: empreinteMachine));
+            new DrareTo.Infrastructure.Licensing.FileLicenseService(empreinteMachine: empreinteMachine));
         services.AddSingleton<DrareTo.Application.Licensing.IActivationService>(sp =>
             new DrareTo.Infrastructure.Licensing.ActivationService(
                 sp.GetRequiredService<HttpClient>(),

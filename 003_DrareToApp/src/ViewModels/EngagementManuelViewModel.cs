@@ -158,7 +158,7 @@ public partial class EngagementManuelViewModel : ObservableObject
         int? clubId = null;
         if (!string.IsNullOrWhiteSpace(Club))
         {
-            var club = await _courses.EnsureClubAsync(Club.Trim());
+            var club = await _courses.EnsureClubAsync(Club.Trim(), null);
             clubId = club.Id;
         }
         // Only the year is entered, so the birth date is stored as 1 January of that year.

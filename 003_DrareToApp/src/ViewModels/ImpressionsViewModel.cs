@@ -596,7 +596,7 @@ public partial class ImpressionsViewModel : ObservableObject
         };
 
         IReadOnlyList<SectionClassementClm> sectionsClassement = decoupage == DecoupageClassementClm.Scratch
-            ? [new SectionClassementClm(null, ClassementClm.Classer(coureurs.Select(c => c.Coureur).ToList(), horsClasses.Select(abreger).ToList()))]
+            ? [new SectionClassementClm(null, ClassementClm.Classer(coureurs.Select(c => c.Coureur).ToList()), horsClasses.Select(abreger).ToList())]
             : Sections(coureurs, horsClasses, decoupage, abreger);
         var libellesIntermediaires = Enumerable.Range(1, tours - 1).Select(i => $"Inter {i}").ToList();
         var document = _clmReport.Generer(Entete(course), sectionsClassement, libellesIntermediaires, course.EnteteImage, officieux);
@@ -641,8 +641,8 @@ public partial class ImpressionsViewModel : ObservableObject
         return titres.Select(titre => new SectionClassementClm(
                 titre,
                 ClassementClm.Classer(
-                    coureurs.Where(c => string.Equals(CleSection(c.Categorie, c.Serie), titre, StringComparison.OrdinalIgnoreCase)).Select(c => c.Coureur).ToList(),
-                    horsClasses.Where(h => string.Equals(CleSection(h.Categorie, h.Serie), titre, StringComparison.OrdinalIgnoreCase)).Select(abreger).ToList())))
+                    coureurs.Where(c => string.Equals(CleSection(c.Categorie, c.Serie), titre, StringComparison.OrdinalIgnoreCase)).Select(c => c.Coureur).ToList()),
+                    horsClasses.Where(h => string.Equals(CleSection(h.Categorie, h.Serie), titre, StringComparison.OrdinalIgnoreCase)).Select(abreger).ToList()))
             .ToList();
     }
 

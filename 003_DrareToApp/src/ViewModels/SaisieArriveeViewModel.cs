@@ -252,8 +252,8 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
                Nom: engage?.Licencie?.Nom ?? string.Empty,
                Prenom: engage?.Licencie?.Prenom ?? string.Empty,
                Club: club,
-               Ufolep: engage?.Licencie?.UciId,
-               Licence: engage?.Licencie?.NumeroLicence,
+               UciId: engage?.Licencie?.UciId,
+               NumeroLicence: engage?.Licencie?.NumeroLicence,
                Categorie: engage?.Categorie,
                Serie: engage?.Serie,
                Temps: temps,
@@ -412,7 +412,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un partant.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, PartantSelectionne.EngagementId, statut);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, PartantSelectionne.EngagementId, statut, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }
@@ -431,7 +431,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         // The loop works on a copy because the reload rebuilds Partants. The upserts run one after
         // another.
         foreach (var p in Partants.ToList())
-            await _resultats.UpsertAsync(_session.ActiveCourseId, p.EngagementId, StatutCoureur.Abandon);
+            await _resultats.UpsertAsync(_session.ActiveCourseId, p.EngagementId, StatutCoureur.Abandon, null, null, 0);
 
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
@@ -520,7 +520,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un coureur classé.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.HorsCourse);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.HorsCourse, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }
@@ -533,7 +533,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un coureur classé.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.Abandon);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.Abandon, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }

@@ -297,7 +297,7 @@ public partial class ShellViewModel : ObservableObject
     {
         var classement = await _classementService.CalculerAsync(course.Id);
         var abrev = await AbreviationsAsync();
-        return _classementReport.Generer(entete, classement, abrev: abrev);
+        return _classementReport.Generer(entete, classement, abreviations: abrev);
     });
 
     [RelayCommand]
@@ -422,7 +422,7 @@ public partial class ShellViewModel : ObservableObject
                     var clm = (await _resultatRepo.GetByCourseAsync(course.Id)).Any(r => r.NombreDeTours > 0);
                     var abrevTransfert = await AbreviationsAsync();
                     var classementPdf = _classementReport.Generer(entete, classement, clm,
-                        SectionsClassement.Scratch | SectionsClassement.HorsClassement, abrev: abrevTransfert).Pdf;
+                        SectionsClassement.Scratch | SectionsClassement.HorsClassement, abreviations: abrevTransfert).Pdf;
                     var ciclexlsx = ConstruireCicle(course, classement, engages);
                     // Fiche de reversement des droits d'engagement, jointe uniquement pour AURA.
                     var reversementPdf = aura
