@@ -53,8 +53,8 @@ public partial class EngagementEditViewModel : ObservableObject
         Dossard = dossard;
         NumeroLicence = string.Empty; Nom = string.Empty; Prenom = string.Empty;
         NumeroTranspondeur = null; Categorie = null; Serie = null;
-        // A new entry starts unpaid, not from the internet, and with status Partant.
-        Paye = false; Internet = false; Statut = StatutCoureur.Partant;
+        // A new entry starts unpaid, not from the internet, and with status EnCourse.
+        Paye = false; Internet = false; Statut = StatutCoureur.EnCourse;
     }
 
     public void SetLicencie(Licencie lic)
