@@ -1,0 +1,60 @@
+using System.Collections.Concurrent;
+using System.Text;
+using DrareTo.Timing.Frames;
+using DrareTo.Timing.Parsing;
+using DrareTo.Timing.Service;
+using DrareTo.Timing.Transport;
+
+namespace DrareTo.Tests.Timing;
+
+public class SimulatedChainTests
+{
+    private static readonly TimeSpan Limite = TimeSpan.FromSeconds(5);
+
+    [Fact]
+    public async Task Chaine_simulee_demarre_livre_un_passage_a_la_fois_et_s_arrete()
+    {
+        // Built as App.xaml.cs builds it, with short periods.
+        var transport = new SimulatedDecoderTransport
+        {
+            IntervalleStatut = TimeSpan.FromMilliseconds(30),
+            IntervallePassages = TimeSpan.FromMilliseconds(30),
+        };
+        await using var timing = new ChronelecTimingService(transport, new ChronelecFrameParser());
+        var etats = new ConcurrentQueue<TimingConnectionState>();
+        var commandes = new ConcurrentQueue<DecoderCommandSent>();
+        var statuts = new ConcurrentQueue<StatusFrame>();
+        timing.ConnectionChanged += (_, e) => etats.Enqueue(e);
+        timing.CommandSent += (_, c) => commandes.Enqueue(c);
+        timing.StatusUpdated += (_, s) => statuts.Enqueue(s);
+
+        await timing.ConnectAsync();
+        Assert.True(timing.IsConnected);
+        await Task.Delay(150);
+        Assert.False(timing.Passages.TryRead(out _)); // chrono arrêté : aucun passage
+        Assert.Contains(statuts, s => s.ChronoArrete);
+
+        await timing.StartChronoAsync();
+        using var delai = new CancellationTokenSource(Limite);
+        var premier = await timing.Passages.ReadAsync(delai.Token);
+        await Task.Delay(200);
+        Assert.False(timing.Passages.TryRead(out _)); // le suivant attend l'acquittement
+
+        await timing.AcknowledgePassageAsync();
+        var second = await timing.Passages.ReadAsync(delai.Token);
+        Assert.True(second.TempsPassage > premier.TempsPassage);
+
+        await timing.StopChronoAsync();
+        await timing.AcknowledgePassageAsync();
+        statuts.Clear();
+        await Task.Delay(200);
+        Assert.False(timing.Passages.TryRead(out _));
+        Assert.True(statuts.Last().ChronoArrete);
+
+        await timing.DisconnectAsync();
+        Assert.False(timing.IsConnected);
+        Assert.Equal([TimingConnectionState.Connected, TimingConnectionState.Disconnected], etats);
+        Assert.Equal(["START", "ACK", "STOP", "ACK"],
+            commandes.Select(c => Encoding.ASCII.GetString(c.Donnees).TrimEnd(ChronelecFrameParser.Etx)));
+    }
+}
