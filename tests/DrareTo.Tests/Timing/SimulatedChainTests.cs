@@ -46,10 +46,12 @@ public class SimulatedChainTests
 
         await timing.StopChronoAsync();
         await timing.AcknowledgePassageAsync();
+        await Task.Delay(200);
         statuts.Clear();
         await Task.Delay(200);
         Assert.False(timing.Passages.TryRead(out _));
-        Assert.True(statuts.Last().ChronoArrete);
+        Assert.NotEmpty(statuts);
+        Assert.All(statuts, s => Assert.True(s.ChronoArrete));
 
         await timing.DisconnectAsync();
         Assert.False(timing.IsConnected);

@@ -16,7 +16,7 @@ public class UdpDecoderTransportTests
         new UdpDecoderTransport(new DecoderOptions
         {
             Host = "127.0.0.1", Port = port, Mode = TransportMode.Udp,
-            DelaiConnexion = TimeSpan.FromMilliseconds(500), DelaiPerteLiaison = TimeSpan.FromMilliseconds(300),
+            DelaiConnexion = TimeSpan.FromMilliseconds(500), DelaiPerteLiaison = TimeSpan.FromSeconds(1),
         }),
         new ChronelecFrameParser());
 
