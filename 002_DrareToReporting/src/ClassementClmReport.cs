@@ -244,7 +244,7 @@ public sealed class ClassementClmReport : IClassementClmReport
 
     /// <summary>Taille de police pour que le texte s'inscrive en une seule ligne dans la colonne,
     /// padding horizontal déduit (`PadH` × 2), plafonnée à `BaseFont` et plancher de `MinFont`.</summary>
-    private static float Taille(string texte, float largeurColonne)
+    private static float Taille(string? texte, float largeurColonne)
     {
         // Empty or null text takes no space, so it does not bring a column's size down.
         if (string.IsNullOrEmpty(texte)) return BaseFont;

@@ -29,7 +29,7 @@ public sealed class ClassementOfficieuxReport : IClassementOfficieuxReport
 
     public DocumentApercu Generer(EnTeteClassement entete,
         IReadOnlyList<LigneOfficieuse> lignes,
-        string sousTitre = "Transpondeurs — classement provisoire")
+        string? sousTitre = "Transpondeurs — classement provisoire")
     {
         // Only the Pied footer is used here, with no watermark and no logo.
         var document = QuestPDF.Fluent.Document.Create(container =>
@@ -59,7 +59,7 @@ public sealed class ClassementOfficieuxReport : IClassementOfficieuxReport
         return new DocumentApercu(document.GeneratePdf(), images);
     }
 
-    private static void Entete(IContainer container, EnTeteClassement e, string sousTitre) =>
+    private static void Entete(IContainer container, EnTeteClassement e, string? sousTitre) =>
         container.Column(col =>
         {
             col.Item().Text("CLASSEMENT OFFICIEUX").FontSize(15).Bold().AlignCenter();

@@ -253,7 +253,7 @@ public sealed class EmargementReport : IEmargementReport
     /// <param name="largeurColonne">Largeur de la colonne, en points.</param>
     /// <param name="baseFont">Taille à conserver quand le libellé tient à son aise.</param>
     /// <param name="securite">Coefficient multiplié à la largeur estimée.</param>
-    private static float Taille(string texte, float largeurColonne, float baseFont = 9f,
+    private static float Taille(string? texte, float largeurColonne, float baseFont = 9f,
         float securite = 1f)
     {
         // An empty or null label keeps the base size.

@@ -25,7 +25,7 @@ public sealed class GrilleCxReport : IGrilleCxReport
     }
 
     public DocumentApercu Generer(
-        EnTeteClassement entete, string categorie, IReadOnlyList<PlaceGrilleCx> places, int parLigne,
+        EnTeteClassement entete, string? categorie, IReadOnlyList<PlaceGrilleCx> places, int parLigne,
         byte[]? logo = null)
     {
         // Zero or negative parLigne is clamped so that every row still gets at least one box.

@@ -9,5 +9,5 @@ internal sealed record ManuelSection(
     string Titre,
     string Chemin,
     IReadOnlyList<string> Paragraphes,
-    string Image,
+    string? Image,
     IReadOnlyList<string> Points);

@@ -114,6 +114,6 @@ public sealed record CoureurClm(
 
 /// <summary>Une section du classement CLM — son titre, ses lignes classées et ses hors classés.</summary>
 public sealed record SectionClassementClm(
-    string Titre,
+    string? Titre,
     IReadOnlyList<Reporting.LigneClassementClm> Lignes,
     IReadOnlyList<CoureurArrivee> HorsClasses);
