@@ -31,7 +31,8 @@ public sealed class CicleExport : ICicleExport
               .Append(ligne.Coureur.Temps.ToString("hh\\:mm\\:ss\\.f", Fr)).Append('\n');
         }
 
-        return new UTF8Encoding(encoderShouldEmitUTF8Identifier: true).GetBytes(sb.ToString());
+        var utf8 = new UTF8Encoding(encoderShouldEmitUTF8Identifier: true);
+        return [.. utf8.GetPreamble(), .. utf8.GetBytes(sb.ToString())];
     }
 
     private static string Echappe(string? valeur)

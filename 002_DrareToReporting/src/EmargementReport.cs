@@ -232,10 +232,10 @@ public sealed class EmargementReport : IEmargementReport
                 EnTete(h, "Émargement");
             });
 
-            // The row count uses at least 8 mm per row. At 8 mm a row is 22.68 pt, 440 / 22.68
-            // gives 19, and one less leaves 18 rows. At 30 mm, 440 / 85.04 gives 5, less one is 4,
-            // which is raised to the minimum of 5.
-            float hLigne = Math.Max(8f, hauteurMm) * MmToPt;
+            // The row count uses at least 8 mm per row, plus the cell's 4 pt padding above and
+            // below. At 8 mm a row is 30.68 pt, 440 / 30.68 gives 14, and one less leaves 13 rows.
+            // At 30 mm, 440 / 93.04 gives 4, less one is 3, which is raised to the minimum of 5.
+            float hLigne = Math.Max(8f, hauteurMm) * MmToPt + 8f;
             int nombreLignes = Math.Max(5, (int)(440f / hLigne) - 1);
             // Nine cells per row, matching the nine columns defined above.
             for (int i = 0; i < nombreLignes; i++)

@@ -32,6 +32,10 @@ public sealed class ManuelUtilisateurReport : IManuelUtilisateurReport
         // The license must be set before any document is built; the static constructor guarantees
         // this runs once before the first generation.
         QuestPDF.Settings.License = LicenseType.Professional;
+        // "Segoe UI" is a system font: QuestPDF 2026.9 no longer reads system fonts by default and
+        // stops on a missing family; as before, use it where installed, else the default font.
+        QuestPDF.Settings.UseSystemFonts = true;
+        QuestPDF.Settings.ThrowOnMissingFontFamilies = false;
     }
 
     public DocumentApercu Generer(string version)
