@@ -38,7 +38,7 @@ public class RapportsTests
     ];
 
     /// <summary>The ranking as ClassementService.CalculerAsync assembles it (teams of two, by points).</summary>
-    internal static ClassementCourse Classement(IReadOnlyList<CoureurArrivee> coureurs)
+    private static ClassementCourse Classement(IReadOnlyList<CoureurArrivee> coureurs)
     {
         var scratch = MoteurClassement.ClasserSelonArrivee(coureurs);
         var hors = coureurs.Where(c => !MoteurClassement.EstClassable(c.Statut))
@@ -48,7 +48,7 @@ public class RapportsTests
     }
 
     /// <summary>Checks the PDF and its preview (one PNG per page) and gives the words of each page.</summary>
-    internal static List<string> Pages(DocumentApercu doc)
+    private static List<string> Pages(DocumentApercu doc)
     {
         var pages = Texte(doc.Pdf);
         Assert.Equal(pages.Count, doc.PagesPng.Count);
