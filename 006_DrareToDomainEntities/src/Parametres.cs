@@ -14,7 +14,7 @@ public class Parametres
     // PersonnalisationForm
     public bool VoirLogoUci { get; set; }
     public bool VoirLogoFfc { get; set; } = true;
-    public string PiedDePage { get; set; } = "Retrouvez tous ces classements sur www.votrecourse.com";
+    public string? PiedDePage { get; set; } = "Retrouvez tous ces classements sur www.votrecourse.com";
     public double HauteurEmargementMm { get; set; } = 8.0;
 
     // XPCoureurForm

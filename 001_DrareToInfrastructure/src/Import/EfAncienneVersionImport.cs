@@ -21,16 +21,16 @@ public sealed class EfAncienneVersionImport : IAncienneVersionImport
     /// <summary>Rôles nominatifs, dans l'ordre de la fiche « Officiels » de l'ancien.</summary>
     private static readonly (string Prefixe, RoleOfficiel Role)[] Officiels =
     [
-        ("presid", RoleOfficiel.Presidence),
-        ("comm1", RoleOfficiel.Commissaire1),
-        ("comm2", RoleOfficiel.Commissaire2),
-        ("juge", RoleOfficiel.Juge),
-        ("moto1", RoleOfficiel.Moto1),
-        ("moto2", RoleOfficiel.Moto2),
-        ("moto3", RoleOfficiel.Moto3),
-        ("chrono1", RoleOfficiel.Chronometre1),
-        ("chrono2", RoleOfficiel.Chronometre2),
-        ("dopage", RoleOfficiel.ControleDopage),
+        ("presid", RoleOfficiel.President),
+        ("comm1", RoleOfficiel.Titulaire1),
+        ("comm2", RoleOfficiel.Titulaire2),
+        ("juge", RoleOfficiel.JugeArrivee),
+        ("moto1", RoleOfficiel.CommissaireMoto1),
+        ("moto2", RoleOfficiel.CommissaireMoto2),
+        ("moto3", RoleOfficiel.CommissaireMoto3),
+        ("chrono1", RoleOfficiel.Chronometreur1),
+        ("chrono2", RoleOfficiel.Chronometreur2),
+        ("dopage", RoleOfficiel.InspecteurAntidopage),
     ];
 
     /// <summary>Taille maximale lue pour l'image d'entête d'une course.</summary>
@@ -327,6 +327,7 @@ public sealed class EfAncienneVersionImport : IAncienneVersionImport
             Date = MappageAncienneVersion.Date(ligne["date_course"]) ?? DateOnly.FromDateTime(DateTime.Today),
             Lieu = MappageAncienneVersion.Texte(ligne["LieuDeLaCourse"]),
             Type = MappageAncienneVersion.TypeCourse(ligne["TypeDeCourse"]),
+            Format = MappageAncienneVersion.Format(ligne["TypeDeCourse"]),
             DistanceKm = MappageAncienneVersion.Reel(ligne["DistanceDeLaCourse"]) ?? 0,
             DistanceTourKm = MappageAncienneVersion.Reel(ligne["distance_d_un_tour"]) ?? 0,
             NombreDeTours = MappageAncienneVersion.Entier(ligne["nombre_de_tours"]) ?? 0,
@@ -511,7 +512,7 @@ public sealed class EfAncienneVersionImport : IAncienneVersionImport
             Internet = MappageAncienneVersion.Booleen(ligne["EngageParInternet"]),
             // « Partant » est la case décochée manuellement dans l'ancienne
             // pour ne pas fausser les calculs d'après.
-            Statut = partant ? StatutCoureur.Inscrit : StatutCoureur.HorsCourse,
+            Statut = partant ? StatutCoureur.EnCourse : StatutCoureur.HorsCourse,
         }, licencieCree);
     }
 
@@ -712,7 +713,7 @@ public sealed class EfAncienneVersionImport : IAncienneVersionImport
                 TempsPassageEnregistre = temps.Value,
                 HorodatageReception = reference + temps.Value,
                 NumeroTour = MappageAncienneVersion.Entier(ligne["Tour_numéro"]) ?? 0,
-                Boucle = TypeBoucle.Intermediaire,
+                Boucle = TypeBoucle.Inconnue,
                 Manuel = manuel,
             });
         }

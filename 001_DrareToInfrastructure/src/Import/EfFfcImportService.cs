@@ -129,7 +129,7 @@ public sealed class EfFfcImportService : IFfcImportService
                 CourseId = courseId, Licencie = lic, Dossard = dossard - 1,
                 Categorie = Vide(ligne.Categorie) ?? "-", Serie = Vide(ligne.Serie) ?? "-",
                 Montant = ligne.Montant, Paye = ligne.Montant is > 0,
-                Internet = true, Statut = StatutCoureur.Inscrit,
+                Internet = true, Statut = StatutCoureur.EnCourse,
             });
             importes++;
         }

@@ -81,7 +81,7 @@ public sealed class ActivationService : IActivationService
     }
 
     /// <inheritdoc/>
-    public async Task<(bool Ok, string Message)> EnvoyerDemandeAsync(
+    public async Task<(bool ok, string message)> EnvoyerDemandeAsync(
         string titulaire, string email, string telephone, string dongle, CancellationToken ct = default)
     {
         if (string.IsNullOrWhiteSpace(titulaire))

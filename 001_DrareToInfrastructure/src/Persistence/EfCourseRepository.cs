@@ -164,7 +164,7 @@ public sealed class EfCourseRepository : ICourseRepository
                     NumeroTranspondeur = e.NumeroTranspondeur, Categorie = e.Categorie,
                     Serie = e.Serie, Montant = e.Montant, Paye = e.Paye,
                     Internet = e.Internet, HeureDepart = e.HeureDepart,
-                    Statut = Domain.Enums.StatutCoureur.Inscrit,
+                    Statut = Domain.Enums.StatutCoureur.EnCourse,
                 });
         }
 

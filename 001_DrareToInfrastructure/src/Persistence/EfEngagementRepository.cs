@@ -219,12 +219,12 @@ public sealed class EfEngagementRepository(IDbContextFactory<DrareToDbContext> f
     public async Task SetPartantsAsync(int courseId, IReadOnlyCollection<int> partantIds, CancellationToken ct = default)
     {
         await using var db = await factory.CreateDbContextAsync(ct);
-        // Any id left out of partantIds is reset to DecideAucun, so this call replaces the whole
+        // Any id left out of partantIds is reset to NonPartant, so this call replaces the whole
         // set of starters for the race.
         var set = partantIds as HashSet<int> ?? new HashSet<int>(partantIds);
         var engagements = await db.Engagements.Where(e => e.CourseId == courseId).ToListAsync(ct);
         foreach (var e in engagements)
-            e.Statut = set.Contains(e.Id) ? StatutCoureur.Partant : StatutCoureur.DecideAucun;
+            e.Statut = set.Contains(e.Id) ? StatutCoureur.EnCourse : StatutCoureur.NonPartant;
         await db.SaveChangesAsync(ct);
     }
 

@@ -146,7 +146,7 @@ public sealed class EfLicencieRepository : ILicencieRepository
     }
 
     /// <inheritdoc />
-    public async Task<(int Ajoutes, int Modifies)> IntegrerDepuisCentralAsync(
+    public async Task<(int crees, int misAJour)> IntegrerDepuisCentralAsync(
         IReadOnlyList<LicencieCentral> licencies, CancellationToken ct = default)
     {
         if (licencies.Count == 0) return (0, 0);

@@ -14,7 +14,7 @@ public sealed class EfReferenceRepository : IReferenceRepository
 
     public EfReferenceRepository(IDbContextFactory<DrareToDbContext> factory) => _factory = factory;
 
-    public Task<(int Ajoutes, int Majs)> UpsertCategoriesAsync(IReadOnlyCollection<CategoriePossible> items,
+    public Task<(int inserees, int misAJour)> UpsertCategoriesAsync(IReadOnlyCollection<CategoriePossible> items,
         CancellationToken ct = default) =>
         this.UpsertAsync(items, db => db.CategoriesPossibles, x => x.Id, (e, n) =>
         {
@@ -28,7 +28,7 @@ public sealed class EfReferenceRepository : IReferenceRepository
             e.EstActif = n.EstActif;
         }, ct);
 
-    public Task<(int Ajoutes, int Majs)> UpsertSeriesAsync(IReadOnlyCollection<SeriePossible> items,
+    public Task<(int inserees, int misAJour)> UpsertSeriesAsync(IReadOnlyCollection<SeriePossible> items,
         CancellationToken ct = default) =>
         this.UpsertAsync(items, db => db.SeriesPossibles, x => x.Id, (e, n) =>
         {
@@ -40,7 +40,7 @@ public sealed class EfReferenceRepository : IReferenceRepository
             e.EstActif = n.EstActif;
         }, ct);
 
-    public Task<(int Ajoutes, int Majs)> UpsertGrillesAsync(IReadOnlyCollection<GrilleDePrixFfc> items,
+    public Task<(int inserees, int misAJour)> UpsertGrillesAsync(IReadOnlyCollection<GrilleDePrixFfc> items,
         CancellationToken ct = default) =>
         this.UpsertAsync(items, db => db.GrillesDePrixFfc, x => x.Id, (e, n) =>
         {
@@ -50,7 +50,7 @@ public sealed class EfReferenceRepository : IReferenceRepository
             e.Pays = n.Pays;
         }, ct);
 
-    public Task<(int Ajoutes, int Majs)> UpsertPrixAsync(IReadOnlyCollection<PrixFederation> items,
+    public Task<(int inserees, int misAJour)> UpsertPrixAsync(IReadOnlyCollection<PrixFederation> items,
         CancellationToken ct = default) =>
         this.UpsertAsync(items, db => db.PrixFederation, x => x.Id, (e, n) =>
         {

@@ -110,8 +110,7 @@ public sealed class EfResultatEtapeRepository : IResultatEtapeRepository
         // ExecuteDeleteAsync runs directly in the database without loading or tracking the rows.
         await db.ResultatsEtapes
             .Where(r => r.CourseId == courseId
-                        && r.Statut != StatutCoureur.NonPartant
-                        && r.Statut != StatutCoureur.Absent)
+                        && r.Statut != StatutCoureur.NonPartant)
             .ExecuteDeleteAsync(ct);
     }
 

@@ -87,7 +87,7 @@ public partial class ParametresViewModel : ObservableObject, IAsyncLoad
         DecoderPort = p.DecoderPort;
         VoirLogoFfc = p.VoirLogoFfc;
         VoirLogoUci = p.VoirLogoUci;
-        PiedDePage = p.PiedDePage;
+        PiedDePage = p.PiedDePage ?? string.Empty;
         HauteurEmargementMm = p.HauteurEmargementMm;
         ChronoTagActif = p.ChronoTagActif;
         LogsActives = p.LogsActives;

@@ -83,12 +83,31 @@ namespace DrareTo.Infrastructure.Persistence.Migrations
                 name: "IX_Prix_fédération_Grille_de_prix",
                 table: "Prix_fédération",
                 column: "Grille_de_prix");
+
+            migrationBuilder.CreateTable(
+                name: "Club_organisateurs",
+                columns: table => new
+                {
+                    IDClub_organisateurs = table.Column<int>(type: "INTEGER", nullable: false),
+                    comité_régional_lié = table.Column<int>(type: "INTEGER", nullable: true),
+                    nom_du_club = table.Column<string>(type: "TEXT", maxLength: 150, nullable: false),
+                    paysClub = table.Column<string>(type: "TEXT", maxLength: 3, nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Club_organisateurs", x => x.IDClub_organisateurs);
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Club_organisateurs_comité_régional_lié",
+                table: "Club_organisateurs",
+                column: "comité_régional_lié");
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // None of the four tables references another through a constraint, so they can be
+            // None of the five tables references another through a constraint, so they can be
             // dropped in any order.
             migrationBuilder.DropTable(
                 name: "Catégorie_possible");
@@ -101,6 +120,9 @@ namespace DrareTo.Infrastructure.Persistence.Migrations
 
             migrationBuilder.DropTable(
                 name: "Série_possible");
+
+            migrationBuilder.DropTable(
+                name: "Club_organisateurs");
         }
     }
 }
