@@ -150,7 +150,7 @@ public sealed class EfCourseRepository : ICourseRepository
             });
 
         // Entries are copied in bib order with payment and start time kept, but their status is
-        // always reset to Inscrit so no result state carries over.
+        // always reset to EnCourse so no result state carries over.
         if (avecEngagements)
         {
             // Heures de départ pré-remplies : une copie change l'horaire,
