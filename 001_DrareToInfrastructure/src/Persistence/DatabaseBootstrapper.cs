@@ -34,6 +34,8 @@ public sealed class DatabaseBootstrapper
             var enAttente = await db.Database.GetPendingMigrationsAsync().ConfigureAwait(false);
             if (existait && enAttente.Any())
             {
+                // The copy takes the main file only: the WAL journal is folded into it first.
+                Checkpoint();
                 SqliteBackup.BackupIfExists(_databasePath, _backupDirectory, DateTime.Now);
             }
             await db.Database.MigrateAsync().ConfigureAwait(false);
