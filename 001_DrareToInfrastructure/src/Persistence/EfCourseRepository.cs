@@ -150,7 +150,7 @@ public sealed class EfCourseRepository : ICourseRepository
             });
 
         // Entries are copied in bib order with payment and start time kept, but their status is
-        // always reset to Inscrit so no result state carries over.
+        // always reset to EnCourse so no result state carries over.
         if (avecEngagements)
         {
             // Heures de départ pré-remplies : une copie change l'horaire,
@@ -164,7 +164,7 @@ public sealed class EfCourseRepository : ICourseRepository
                     NumeroTranspondeur = e.NumeroTranspondeur, Categorie = e.Categorie,
                     Serie = e.Serie, Montant = e.Montant, Paye = e.Paye,
                     Internet = e.Internet, HeureDepart = e.HeureDepart,
-                    Statut = Domain.Enums.StatutCoureur.Inscrit,
+                    Statut = Domain.Enums.StatutCoureur.EnCourse,
                 });
         }
 
