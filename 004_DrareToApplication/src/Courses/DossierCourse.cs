@@ -8,7 +8,7 @@ public sealed record DossierCourse(
     int Version,
     DateTime ExporteLe,
     CourseDto Course,
-    IReadOnlyList<EngagementDto> Engagements)
+    IReadOnlyList<EngagementDto>? Engagements)
 {
     /// <summary>Version de format courante du schéma.</summary>
     public const int VersionCourante = 1;
