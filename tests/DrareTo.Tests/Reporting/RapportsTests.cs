@@ -4,14 +4,17 @@ using DrareTo.Application.Classements;
 using DrareTo.Application.Reporting;
 using DrareTo.Domain.Entities;
 using DrareTo.Domain.Enums;
+using DrareTo.Infrastructure.Persistence;
 using DrareTo.Reporting;
+using DrareTo.Tests.Infrastructure;
 using UglyToad.PdfPig;
 
 namespace DrareTo.Tests.Reporting;
 
 /// <summary>
 /// Every printed document through its report class, with data shaped as its caller in 003 builds it.
-/// The ranking is built here with 004's own classes, in the steps ClassementService.CalculerAsync takes.
+/// The main ranking comes from ClassementService.CalculerAsync on a migrated database; the others are
+/// built here with 004's own classes, in the steps CalculerAsync takes.
 /// </summary>
 public class RapportsTests
 {
@@ -47,6 +50,33 @@ public class RapportsTests
             MoteurClassement.RegrouperParSerie(scratch), MoteurClassement.ClasserEquipe(scratch, ModeEquipe.Points, 2), hors);
     }
 
+    /// <summary>
+    /// The ranking as the program computes it: the riders above entered, results typed at the finish
+    /// (ranked, or their status alone), non-starters left unranked, then ClassementService.CalculerAsync.
+    /// </summary>
+    private static async Task<ClassementCourse> ClassementCalculeAsync(BaseTemporaire b)
+    {
+        var courses = new EfCourseRepository(b.Factory);
+        var engagements = new EfEngagementRepository(b.Factory);
+        var resultats = new EfResultatEtapeRepository(b.Factory);
+        var course = await courses.AddAsync(new Course
+            { Nom = Entete.NomCourse, Date = Entete.Date, ClassementEquipe = true, ClassementEquipeNbCoureurs = 2 });
+        foreach (var c in Coureurs)
+        {
+            var nom = c.Nom.Split(' ');
+            var licencie = await new EfLicencieRepository(b.Factory).AddAsync(new Licencie
+                { NumeroLicence = $"{c.Dossard}", Nom = nom[0], Prenom = nom[1], UciId = c.UciId, Club = new Club { Nom = c.Club } });
+            var e = await engagements.AddAsync(new Engagement { CourseId = course.Id, LicencieId = licencie.Id, Dossard = c.Dossard,
+                Categorie = c.Categorie, Serie = c.Serie, Statut = c.Statut == StatutCoureur.NonPartant ? c.Statut : StatutCoureur.EnCourse });
+            var classe = MoteurClassement.EstClassable(c.Statut);
+            if (c.Statut != StatutCoureur.NonPartant)
+                await resultats.UpsertAsync(course.Id, e.Id, classe ? StatutCoureur.Classe : c.Statut,
+                    classe ? c.Temps : null, classe ? c.OrdreArrivee : null, 0);
+        }
+
+        return await new ClassementService(courses, engagements, new EfPassageRepository(b.Factory), resultats).CalculerAsync(course.Id);
+    }
+
     /// <summary>Checks the PDF and its preview (one PNG per page) and gives the words of each page.</summary>
     private static List<string> Pages(DocumentApercu doc)
     {
@@ -64,9 +94,10 @@ public class RapportsTests
     }
 
     [Fact]
-    public void Classement_officiel_toutes_sections_libelles_longs()
+    public async Task Classement_officiel_toutes_sections_libelles_longs()
     {
-        var texte = string.Join(" ", Pages(new ClassementReport().Generer(Entete, Classement(Coureurs))));
+        await using var b = await BaseTemporaire.CreerAsync();
+        var texte = string.Join(" ", Pages(new ClassementReport().Generer(Entete, await ClassementCalculeAsync(b))));
 
         foreach (var attendu in new[] { "Grand Prix de Vierzon", "Classement officiel", "Classement scratch", "MARTIN Paul",
                      "Catégorie — Senior", "Série — Open 2", "Classement par équipe", "DNF", "DNS", "NOEL Tom", "R-Cycling — page 1 /" })
