@@ -23,7 +23,7 @@ public interface IGrilleCxService
 
     Task<IReadOnlyList<GrilleCxLigne>> GetAsync(int courseId, CancellationToken ct = default);
     Task<bool> ExisteAsync(int courseId, CancellationToken ct = default);
-    /// <summary>Génère/remplace la grille du type choisi (persistée comme Course.GrilleCxJson).</summary>
+    /// <summary>Génère/remplace la grille du type choisi (persistée dans la table GrillesCx).</summary>
     Task<GrilleCxConstruite> ConstruireAsync(int courseId, TypeGrilleCx type,
         CancellationToken ct = default);
     /// <summary>Réattribue les dossards périlleux (collision avec les numéros de ranking) selon

@@ -8,6 +8,6 @@ public interface IRankingCxImport
     AnalyseRankingCx Analyser(string chemin);
     Task PublierAsync(FichierRankingCx fichier, IReadOnlyList<EntreeRankingCx> entrees,
         CancellationToken ct = default);
-    Task<RankingPublie> LirePublieAsync(FichierRankingCx fichier, CancellationToken ct = default);
+    Task<RankingPublie?> LirePublieAsync(FichierRankingCx fichier, CancellationToken ct = default);
     Task ViderAsync(FichierRankingCx fichier, CancellationToken ct = default);
 }
