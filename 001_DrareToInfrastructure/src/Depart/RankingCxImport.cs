@@ -1,6 +1,6 @@
-using System.Globalization;
 using ClosedXML.Excel;
 using DrareTo.Application.Depart;
+using DrareTo.Infrastructure.Import;
 
 namespace DrareTo.Infrastructure.Depart;
 
@@ -92,8 +92,8 @@ public sealed class RankingCxImport(IServeurGrillesCx serveur) : IRankingCxImpor
             {
                 // Les lignes entièrement vides ne comptent pas.
                 if (ws.Row(r).IsEmpty()) continue;
-                var rang = LireEntier(ws.Cell(r, colRang));
-                var uci = string.Concat(LireTexte(ws.Cell(r, colUci)).Where(c => !char.IsWhiteSpace(c)));
+                var rang = TranspondeurXlsxImport.LireEntier(ws.Cell(r, colRang));
+                var uci = string.Concat(TranspondeurXlsxImport.LireTexte(ws.Cell(r, colUci)).Where(c => !char.IsWhiteSpace(c)));
                 if (rang is not > 0 || uci.Length == 0)
                 {
                     ignorees++;
@@ -108,7 +108,7 @@ public sealed class RankingCxImport(IServeurGrillesCx serveur) : IRankingCxImpor
                 }
                 vus[uci] = r;
                 var nom = colNom > 0 ? ws.Cell(r, colNom).GetString().Trim() : string.Empty;
-                var points = colPoints > 0 ? LireTexte(ws.Cell(r, colPoints)) : string.Empty;
+                var points = colPoints > 0 ? TranspondeurXlsxImport.LireTexte(ws.Cell(r, colPoints)) : string.Empty;
                 entrees.Add(new EntreeRankingCx(rang.Value, uci, nom, points));
             }
             return new AnalyseRankingCx(entrees, ignorees, alertes);
@@ -134,22 +134,5 @@ public sealed class RankingCxImport(IServeurGrillesCx serveur) : IRankingCxImpor
             if (rang != 0 && uci != 0) return (r, rang, uci, nom, points);
         }
         return (0, 0, 0, 0, 0);
-    }
-
-    /// <summary>Texte d'une cellule ; un numérique entier s'écrit sans décimale (UCI ID saisi en nombre).</summary>
-    private static string LireTexte(IXLCell cell)
-    {
-        if (cell.DataType == XLDataType.Number && cell.TryGetValue(out double n)
-            && Math.Abs(n - Math.Round(n)) < 1e-9)
-            return ((long)Math.Round(n)).ToString(CultureInfo.InvariantCulture);
-        return cell.GetString().Trim();
-    }
-
-    private static int? LireEntier(IXLCell cell)
-    {
-        if (cell.TryGetValue(out double n) && Math.Abs(n - Math.Round(n)) < 1e-9)
-            return (int)Math.Round(n);
-        return int.TryParse(cell.GetString().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var i)
-            ? i : null;
     }
 }

@@ -65,7 +65,7 @@ public sealed class TranspondeurXlsxImport : ITranspondeurImport
     }
 
     /// <summary>Texte d'une cellule sans « 410321796.0 » : un numérique entier s'écrit en entier.</summary>
-    private static string LireTexte(IXLCell cell)
+    internal static string LireTexte(IXLCell cell)
     {
         // A whole number such as 410321796.0 is written as "410321796"; the cast to long keeps
         // long codes that would overflow an int.
@@ -75,7 +75,7 @@ public sealed class TranspondeurXlsxImport : ITranspondeurImport
         return cell.GetString().Trim();
     }
 
-    private static int? LireEntier(IXLCell cell)
+    internal static int? LireEntier(IXLCell cell)
     {
         // Values within 1e-9 of an integer are rounded, so 12.0000000001 reads as 12; text like
         // "12" goes through int.TryParse, and anything else gives null.
