@@ -453,7 +453,7 @@ public partial class ShellViewModel : ObservableObject
                         course.ClubOrganisateur?.Nom,
                         comiteCode,
                         comiteNom);
-                    return await _transfertAura.EnvoyerAsync(nomZip, fichiers, scratch, infos, aura: aura);
+                    return await _transfertAura.EnvoyerAsync(nomZip, fichiers, scratch, infos, envoyerCourriels: aura);
                 });
             }
             MessageBox.Show(rapport, titre, MessageBoxButton.OK,

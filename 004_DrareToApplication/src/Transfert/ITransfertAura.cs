@@ -3,7 +3,7 @@ using DrareTo.Domain.Entities;
 namespace DrareTo.Application.Transfert;
 
 /// <summary>Un fichier à transférer : contenu binaire + nom. **[2026-09-V10]**</summary>
-public record FichierTransfert(byte[] Contenu, string Nom);
+public record FichierTransfert(string Nom, byte[] Contenu);
 
 /// <summary>Transfert direct des fichiers de course vers le chronométreur Aura. **[2026-09-V10]**</summary>
 public interface ITransfertAura
