@@ -30,9 +30,8 @@ public class SimulatedChainTests
 
         await timing.ConnectAsync();
         Assert.True(timing.IsConnected);
-        await Task.Delay(150);
+        Assert.True(await Attendre(() => statuts.Any(s => s.ChronoArrete)));
         Assert.False(timing.Passages.TryRead(out _)); // chrono arrêté : aucun passage
-        Assert.Contains(statuts, s => s.ChronoArrete);
 
         await timing.StartChronoAsync();
         using var delai = new CancellationTokenSource(Limite);
@@ -46,11 +45,12 @@ public class SimulatedChainTests
 
         await timing.StopChronoAsync();
         await timing.AcknowledgePassageAsync();
-        await Task.Delay(200);
+        // Statuses arrive in order: once one says stopped, the next ones must too.
         statuts.Clear();
-        await Task.Delay(200);
+        Assert.True(await Attendre(() => statuts.Any(s => s.ChronoArrete)));
+        while (statuts.TryPeek(out var s) && !s.ChronoArrete) statuts.TryDequeue(out _);
+        Assert.True(await Attendre(() => statuts.Count >= 3));
         Assert.False(timing.Passages.TryRead(out _));
-        Assert.NotEmpty(statuts);
         Assert.All(statuts, s => Assert.True(s.ChronoArrete));
 
         await timing.DisconnectAsync();
@@ -58,5 +58,12 @@ public class SimulatedChainTests
         Assert.Equal([TimingConnectionState.Connected, TimingConnectionState.Disconnected], etats);
         Assert.Equal(["START", "ACK", "STOP", "ACK"],
             commandes.Select(c => Encoding.ASCII.GetString(c.Donnees).TrimEnd(ChronelecFrameParser.Etx)));
+    }
+
+    private static async Task<bool> Attendre(Func<bool> condition)
+    {
+        var fin = DateTime.UtcNow + Limite;
+        while (!condition() && DateTime.UtcNow < fin) await Task.Delay(10);
+        return condition();
     }
 }
