@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
 using DrareTo.App.Hosting;
 using DrareTo.Application.Depart;
-using DrareTo.Application.Resultats;
 using DrareTo.Domain.Enums;
 
 namespace DrareTo.App.ViewModels;
@@ -49,5 +48,5 @@ public sealed partial class LigneRankingCx : ObservableObject
 
     /// <summary>Vrai si l'analyse contient des entrées et que le statut permet la publication.</summary>
     public bool APublier => Analyse?.Entrees is { Count: >0 }
-        && Statut is StatutRankingCx.Nouveau or StatutRankingCx.AJour;
+        && Statut is StatutRankingCx.Pret;
 }

@@ -102,7 +102,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         {
             // Non-starters appear in none of the four lists. They only reach the export, through
             // the non-classed section.
-            if (e.Statut == StatutCoureur.DNS) continue;
+            if (e.Statut == StatutCoureur.NonPartant) continue;
             var nom = $"{e.Licencie?.Nom} {e.Licencie?.Prenom}".Trim();
             var club = e.Licencie?.Club?.Nom ?? string.Empty;
             // An entry with no stored result is still waiting to be classed. Any stored status
@@ -203,10 +203,10 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
 
         // Abandons, hors-course et non-partants, triés par statut puis dossard.
         var horsListe = engagements.Values
-            .Select(e => (engage: e, statut: e.Statut == StatutCoureur.DNS
-                ? StatutCoureur.DNS
+            .Select(e => (engage: e, statut: e.Statut == StatutCoureur.NonPartant
+                ? StatutCoureur.NonPartant
                 : _resultatParEngagement.TryGetValue(e.Id, out var r) ? r.Statut : default(StatutCoureur)))
-            .Where(x => x.statut is StatutCoureur.Abandon or StatutCoureur.HorsCourse or StatutCoureur.DNS)
+            .Where(x => x.statut is StatutCoureur.Abandon or StatutCoureur.HorsCourse or StatutCoureur.NonPartant)
             .OrderBy(x => MoteurClassement.OrdreStatut(x.statut))
             .ThenBy(x => x.engage.Dossard);
         foreach (var (engage, statut) in horsListe)
@@ -252,8 +252,8 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
                Nom: engage?.Licencie?.Nom ?? string.Empty,
                Prenom: engage?.Licencie?.Prenom ?? string.Empty,
                Club: club,
-               Ufolep: engage?.Licencie?.UciId,
-               Licence: engage?.Licencie?.NumeroLicence,
+               UciId: engage?.Licencie?.UciId,
+               NumeroLicence: engage?.Licencie?.NumeroLicence,
                Categorie: engage?.Categorie,
                Serie: engage?.Serie,
                Temps: temps,
@@ -309,7 +309,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
     public int PlaceSuivante => Classement.Count + 1;
 
     /// <summary>Coureurs encore à classer : dossard → (nom, club).</summary>
-    public IReadOnlyDictionary<int, (string Nom, string Club)> PartantsParDossard
+    public IReadOnlyDictionary<int, (string Coureur, string Club)> PartantsParDossard
         => Partants.ToDictionary(p => p.Dossard, p => (p.Nom, p.Club));
 
     /// <summary>Temps du vainqueur (meilleur temps classé sans tour de retard).</summary>
@@ -412,7 +412,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un partant.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, PartantSelectionne.EngagementId, statut);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, PartantSelectionne.EngagementId, statut, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }
@@ -431,7 +431,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         // The loop works on a copy because the reload rebuilds Partants. The upserts run one after
         // another.
         foreach (var p in Partants.ToList())
-            await _resultats.UpsertAsync(_session.ActiveCourseId, p.EngagementId, StatutCoureur.Abandon);
+            await _resultats.UpsertAsync(_session.ActiveCourseId, p.EngagementId, StatutCoureur.Abandon, null, null, 0);
 
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
@@ -520,7 +520,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un coureur classé.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.HorsCourse);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.HorsCourse, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }
@@ -533,7 +533,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             Message = "Sélectionnez un coureur classé.";
             return;
         }
-        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.Abandon);
+        await _resultats.UpsertAsync(_session.ActiveCourseId, ClasseSelectionne.EngagementId, StatutCoureur.Abandon, null, null, 0);
         await LoadAsync();
         _session.NotifierResultats(_session.ActiveCourseId);
     }
