@@ -38,7 +38,6 @@ public partial class LiveViewModel : ObservableObject, IAsyncLoad
     public ObservableCollection<LivePassage> Passages { get; } = new();
     [ObservableProperty] private LiveRow? _selection;
     [ObservableProperty] private bool _connecte;
-    [ObservableProperty] private bool _chronoLance;
     [ObservableProperty] private string _horloge = string.Empty;
     [ObservableProperty] private string _tpsCourse = "00:00:00";
     [ObservableProperty] private string _message = string.Empty;
@@ -61,7 +60,6 @@ public partial class LiveViewModel : ObservableObject, IAsyncLoad
             _tempsCourse = statut.TempsCourse;
             Horloge = statut.Horloge;
             TpsCourse = statut.TempsCourse.ToString(@"hh\:mm\:ss", Inv);
-            ChronoLance = !statut.ChronoArrete;
         });
         _processor.PassageProcessed += (_, e) => SurUi(() => Recenser(e));
     }
