@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text;
 using ClosedXML.Excel;
+using DrareTo.Application;
 
 namespace DrareTo.Infrastructure.Import;
 
@@ -155,7 +156,7 @@ public static class FfcXlsxParser
     /// </summary>
     private static string? Cle(string header)
     {
-        string n = Normaliser(header);
+        string n = NormalisationTexte.Cle(header);
         // The order of the arms matters. "sous categorie" is tested before "categorie", and the
         // "licence" test comes before "uci", so a header containing both words maps to licence.
         // The keys comite, team and statut are recognised here but never read by Parse.
