@@ -117,8 +117,8 @@ public partial class TranspondeursViewModel : ObservableObject
     /// <summary>Extrait les lignes d'un JSON d'import : [{ "NumeroRapide": n, "Numero": "…" }].</summary>
     private static async Task<IEnumerable<(int? NumeroRapide, string? Numero)>> LireJsonAsync(string chemin)
     {
-        var dtos = JsonSerializer.Deserialize<List<TranspondeurDto>>(await File.ReadAllTextAsync(chemin), JsonOptions)
-                   ?? new List<TranspondeurDto>();
+        var dtos = JsonSerializer.Deserialize<List<LigneTranspondeur>>(await File.ReadAllTextAsync(chemin), JsonOptions)
+                   ?? new List<LigneTranspondeur>();
         return dtos.Select(d => (d.NumeroRapide, d.Numero));
     }
 
@@ -170,7 +170,7 @@ public partial class TranspondeursViewModel : ObservableObject
             }
             else
             {
-                var dtos = Transpondeurs.Select(t => new TranspondeurDto(t.NumeroRapide, t.Numero)).ToList();
+                var dtos = Transpondeurs.Select(t => new LigneTranspondeur(t.NumeroRapide, t.Numero)).ToList();
                 await File.WriteAllTextAsync(dlg.FileName, JsonSerializer.Serialize(dtos, JsonOptions));
             }
         }
