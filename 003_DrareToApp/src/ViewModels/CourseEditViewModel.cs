@@ -225,6 +225,7 @@ public partial class CourseEditViewModel : ObservableObject
                 Message = "Renseignez le nom de l'épreuve (onglet Informations) pour enregistrer les arbitres.";
                 return;
             }
+            if (await LimiteVersionLibreAtteinteAsync()) return;
             // The first save of a new race creates the whole race, including its current
             // categories, series, header image and officials. The separate officials save is used
             // only once _id is set.
@@ -258,6 +259,7 @@ public partial class CourseEditViewModel : ObservableObject
                 Message = "Renseignez le nom de l'épreuve (onglet Informations) pour enregistrer l'image.";
                 return;
             }
+            if (await LimiteVersionLibreAtteinteAsync()) return;
             // The header image is saved as part of the full race, so every other field typed so
             // far is written at the same time. Without a name nothing is created, and the image
             // stays only in memory.
@@ -349,17 +351,23 @@ public partial class CourseEditViewModel : ObservableObject
     {
         if (string.IsNullOrWhiteSpace(Nom)) { Message = "Le nom de l'épreuve est obligatoire."; return; }
 
-        // Limite de la version libre.
+        if (await LimiteVersionLibreAtteinteAsync()) return;
+
+        _id = await _repo.SaveAsync(await BuildCourseAsync());
+        CloseRequested?.Invoke(this, true);
+    }
+
+    /// <summary>Limite de la version libre, vérifiée avant toute création d'épreuve.</summary>
+    private async Task<bool> LimiteVersionLibreAtteinteAsync()
+    {
         if (_id == 0 && !_license.Debride(CodeEpreuve)
             && (await _repo.GetAllAsync()).Count(c => !_license.Debride(c.CodeEpreuve)) >= 3)
         {
             Message = "Version libre limitée à 3 courses "
                       + "— installez une licence (ou utilisez un code d'épreuve AURA « 41… »).";
-            return;
+            return true;
         }
-
-        _id = await _repo.SaveAsync(await BuildCourseAsync());
-        CloseRequested?.Invoke(this, true);
+        return false;
     }
 
     private async Task<Course> BuildCourseAsync()
@@ -425,6 +433,7 @@ public partial class CourseEditViewModel : ObservableObject
                 Message = "Renseignez le nom de l'épreuve (onglet Informations) pour enregistrer les catégories/séries.";
                 return;
             }
+            if (await LimiteVersionLibreAtteinteAsync()) return;
             // A new race is first created in full through BuildCourseAsync, then read back so the
             // collections hold the persisted instances. Without the reload, the next save would
             // still hold the unsaved objects built in memory.
