@@ -3,7 +3,7 @@ namespace DrareTo.App;
 using System.Windows;
 using DrareTo.App.Hosting;
 
-/// <summary>Astuce sur l'import Excel. Le bouton principal ouvre l'import.</summary>
+/// <summary>Astuce sur l'import des courses de l'ancienne version. Le bouton principal ouvre l'import.</summary>
 public partial class AstuceImportWindow : Window
 {
     public bool OuvrirImport { get; private set; }

@@ -8,10 +8,15 @@
 // - the licence server (Activation:Url), as 001 Licensing/ActivationService.cs calls it:
 //   POST /licence/activation and POST /licence/demande. It ALWAYS refuses, with an error status
 //   and { "erreur": … }: it issues no key and no token.
+// - the update feed (Update:Url), as 003 Hosting/UpdateService.cs reads it through Velopack: the files
+//   of the folder mises-a-jour beside the program, under /mises-a-jour/ (404 for a missing file). It
+//   ships with the feed of no release (releases.win.json holding {"Assets":[]}), so a check finds no
+//   update; a release's packages and feed put in that folder are served as they are.
 // It serves the data file donnees.json, loaded at start, plus what it was sent (held in memory).
 using System.Collections.Concurrent;
 using System.Text.Json;
 using DrareTo.Application.Sync;
+using Microsoft.Extensions.FileProviders;
 using Microsoft.Net.Http.Headers;
 
 namespace DrareTo.Stubs.ServeurClubs;
@@ -133,6 +138,14 @@ public static class ServeurClubsApp
             if (corps is null || !corps.Value.TryGetProperty("titulaire", out var t) || string.IsNullOrWhiteSpace(t.GetString()))
                 return Results.Json(new { erreur = "Demande incomplète (titulaire)." }, Json, statusCode: 400);
             return Results.Json(new { erreur = "Demande refusée : ce serveur de remplacement ne traite aucune demande de licence." }, Json, statusCode: 403);
+        });
+
+        app.UseStaticFiles(new StaticFileOptions
+        {
+            FileProvider = new PhysicalFileProvider(Path.Combine(AppContext.BaseDirectory, "mises-a-jour")),
+            RequestPath = "/mises-a-jour",
+            // Velopack packages (.nupkg) have no registered content type.
+            ServeUnknownFileTypes = true,
         });
 
         return app;

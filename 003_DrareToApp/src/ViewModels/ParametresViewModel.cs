@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DrareTo.Application.Comites;
 using DrareTo.Application.Parametres;
+using DrareTo.Application.Passages;
 using DrareTo.Domain.Entities;
 using DrareTo.Timing.Service;
 
@@ -21,6 +22,7 @@ public partial class ParametresViewModel : ObservableObject, IAsyncLoad
     private readonly IParametresRepository _repo;
     private readonly IComiteRegionalRepository _comites;
     private readonly ITimingService _timing;
+    private readonly PassageProcessingOptions _passages;
 
     public ObservableCollection<ComiteRegional> Comites { get; } = new();
 
@@ -66,11 +68,13 @@ public partial class ParametresViewModel : ObservableObject, IAsyncLoad
     public ParametresViewModel(
         IParametresRepository repo,
         IComiteRegionalRepository comites,
-        ITimingService timing)
+        ITimingService timing,
+        PassageProcessingOptions passages)
     {
         _repo = repo;
         _comites = comites;
         _timing = timing;
+        _passages = passages;
     }
 
     public async Task LoadAsync()
@@ -91,6 +95,7 @@ public partial class ParametresViewModel : ObservableObject, IAsyncLoad
         HauteurEmargementMm = p.HauteurEmargementMm;
         ChronoTagActif = p.ChronoTagActif;
         LogsActives = p.LogsActives;
+        TempsNonDetection = (int)_passages.TempsNonDetection.TotalSeconds;
 
         // Pré-sélectionner le comité déjà enregistré.
         ComiteSelectionne = Comites.FirstOrDefault(c =>
@@ -121,6 +126,7 @@ public partial class ParametresViewModel : ObservableObject, IAsyncLoad
         cur.ChronoTagActif = ChronoTagActif;
         cur.ComiteRegionalCode = comiteCode;
         cur.LogsActives = LogsActives;
+        _passages.TempsNonDetection = TimeSpan.FromSeconds(TempsNonDetection);
 
         await _repo.SaveAsync(cur);
         Message = "Réglages enregistrés.";

@@ -145,6 +145,7 @@ public partial class ShellViewModel : ObservableObject
         _session = session;
         _session.NavigationDemandee += cible => NaviguerAsync(cible);
         _session.ActivationDemandee += () => InstallerLicenceAsync();
+        _engagements.CloseRequested += (_, _) => { if (CurrentViewModel == _engagements) CurrentViewModel = null; };
         RafraichirLicence();
         RafraichirCourseInfo();
     }
