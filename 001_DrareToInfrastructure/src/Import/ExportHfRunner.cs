@@ -209,7 +209,22 @@ public sealed class ExportHfRunner
                 ?? throw new ExportHfException("Impossible de démarrer l'outil d'extraction ExportHF.exe.");
             // A cancellation is not caught by the filter below, so it reaches the caller as
             // OperationCanceledException rather than ExportHfException.
-            await processus.WaitForExitAsync(ct);
+            try
+            {
+                await processus.WaitForExitAsync(ct);
+            }
+            catch (OperationCanceledException)
+            {
+                try
+                {
+                    processus.Kill(entireProcessTree: true);
+                    processus.WaitForExit();
+                }
+                catch (InvalidOperationException) { /* déjà terminé */ }
+                catch (System.ComponentModel.Win32Exception) { /* arrêt refusé */ }
+                Supprimer(sortie);
+                throw;
+            }
             codeRetour = processus.ExitCode;
         }
         catch (Exception ex) when (ex is not ExportHfException and not OperationCanceledException)
