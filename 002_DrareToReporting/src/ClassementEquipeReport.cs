@@ -110,7 +110,7 @@ public sealed class ClassementEquipeReport : IClassementEquipeReport
                 // the column title will not match its content.
                 Cell(table).AlignRight().Text(auxPoints
                     ? eq.TotalPoints.ToString(Fr)
-                    : eq.TotalTemps.ToString("hh\\:mm\\:ss", Fr));
+                    : $"{(int)eq.TotalTemps.TotalHours:00}:{eq.TotalTemps:mm\\:ss}");
             }
         });
     }
