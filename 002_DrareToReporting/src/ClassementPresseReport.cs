@@ -116,7 +116,7 @@ public sealed class ClassementPresseReport : IClassementPresseReport
                 // produced.
                 if (i > 0) col.Item().PageBreak();
 
-                col.Item().Row(row =>
+                col.Item().ScaleToFit().Row(row =>
                 {
                     row.RelativeItem().Element(c => ColonneTable(c, colonnes[i], catSer));
                     // The gutter is fixed, and both side items are relative, so the two tables get
