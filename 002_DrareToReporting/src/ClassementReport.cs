@@ -361,10 +361,10 @@ public sealed class ClassementReport : IClassementReport
                 Cell(table, e.Rang.ToString(Fr));
                 Cell(table, e.Club);
                 // A total in time is shown only when time is positive and points are zero;
-                // otherwise points are shown, even when both are zero. The hh format drops whole
-                // days, so totals of 24 h or more wrap.
+                // otherwise points are shown, even when both are zero. Hours are counted in full,
+                // so totals of 24 h or more keep their whole days.
                 Cell(table, e.TotalTemps > TimeSpan.Zero && e.TotalPoints == 0
-                    ? e.TotalTemps.ToString(@"hh\:mm\:ss", Fr)
+                    ? ((long)e.TotalTemps.TotalHours).ToString("00", Fr) + ":" + e.TotalTemps.ToString(@"mm\:ss", Fr)
                     : $"{e.TotalPoints} pts");
                 Cell(table, string.Join(", ", e.Coureurs.Select(x => x.Coureur.Dossard.ToString(Fr))));
             }
@@ -438,8 +438,10 @@ public sealed class ClassementReport : IClassementReport
         // A lap gap takes priority over the time gap.
         if (l.EcartTours > 0) return $"+{l.EcartTours} t.";
         if (l.Ecart <= TimeSpan.Zero) return string.Empty;
-        // The mm format drops hours, so a gap of an hour or more shows only its minutes and
+        // A gap of an hour or more is shown with its full hours before the minutes and
         // seconds.
+        if (l.Ecart >= TimeSpan.FromHours(1))
+            return "+" + ((long)l.Ecart.TotalHours).ToString(Fr) + ":" + l.Ecart.ToString(@"mm\:ss\.f", Fr);
         return "+" + l.Ecart.ToString(@"mm\:ss\.f", Fr);
     }
 
