@@ -204,7 +204,15 @@ public partial class ApercuWindow : Window, INotifyPropertyChanged
         {
             return;
         }
-        System.IO.File.WriteAllBytes(dlg.FileName, _pdf);
+        try
+        {
+            System.IO.File.WriteAllBytes(dlg.FileName, _pdf);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            System.Windows.MessageBox.Show($"Impossible d'enregistrer le fichier : {ex.Message}",
+                "Exporter", MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
     }
 
     private void OnFermer(object sender, RoutedEventArgs e) => Close();
