@@ -297,6 +297,8 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
         // forever.
         if (masquee != value)
             HeurePassage = masquee;
+        else if (string.IsNullOrWhiteSpace(value) && _impulsions.Count > 0)
+            AfficherProchaineImpulsion();
     }
 
     /// <summary>
