@@ -37,6 +37,8 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
     private readonly Dictionary<int, (int EngagementId, string Nom)> _parDossard = new();
     /// <summary>Engagements déjà enregistrés comme arrivés (anti-doublon).</summary>
     private readonly HashSet<int> _arrives = new();
+    /// <summary>Vrai pendant que LoadAsync choisit la course ; LoadAsync charge alors lui-même.</summary>
+    private bool _chargementInitial;
 
     public ObservableCollection<Course> Courses { get; } = new();
     public ObservableCollection<ArriveeRow> Classement { get; } = new();
@@ -89,7 +91,16 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
 
         // Falls back to the first course when the session's course is absent; stays null when
         // there are no courses.
-        CourseSelectionnee = Courses.FirstOrDefault(c => c.Id == _session.ActiveCourseId) ?? Courses.FirstOrDefault();
+        _chargementInitial = true;
+        try
+        {
+            CourseSelectionnee = Courses.FirstOrDefault(c => c.Id == _session.ActiveCourseId) ?? Courses.FirstOrDefault();
+        }
+        finally
+        {
+            _chargementInitial = false;
+        }
+
         await ChargerAsync();
     }
 
@@ -270,7 +281,7 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
                 Club = l.Coureur.Club,
                 Categorie = l.Coureur.Categorie ?? string.Empty,
                 Temps = l.Coureur.Temps.ToString(@"hh\:mm\:ss\.f", Inv),
-                Ecart = l.Rang == 1 ? string.Empty : "+" + l.Ecart.ToString(@"mm\:ss\.f", Inv)
+                Ecart = l.Rang == 1 ? string.Empty : "+" + (l.Ecart >= TimeSpan.FromHours(1) ? ((long)l.Ecart.TotalHours).ToString(Inv) + ":" : string.Empty) + l.Ecart.ToString(@"mm\:ss\.f", Inv)
             });
         }
     }
@@ -285,6 +296,9 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
 
         // Fire-and-forget, because a partial change hook cannot be awaited; any exception from the
         // load goes unobserved.
-        _ = ChargerAsync();
+        if (!_chargementInitial)
+        {
+            _ = ChargerAsync();
+        }
     }
 }
