@@ -84,7 +84,7 @@ public partial class ClassementsViewModel(ICourseRepository courses, IClassement
             {
                 Rang = e.Rang,
                 Club = e.Club,
-                Total = parTemps ? e.TotalTemps.ToString(@"hh\:mm\:ss", Inv) : e.TotalPoints.ToString(Inv) + " pts",
+                Total = parTemps ? ((int)e.TotalTemps.TotalHours).ToString("00", Inv) + e.TotalTemps.ToString(@"\:mm\:ss", Inv) : e.TotalPoints.ToString(Inv) + " pts",
                 Coureurs = string.Join(", ", e.Coureurs.Select(c => c.Coureur.Dossard.ToString(Inv)))
             });
         foreach (var h in resultat.HorsClassement)
@@ -116,7 +116,7 @@ public partial class ClassementsViewModel(ICourseRepository courses, IClassement
         Categorie = l.Coureur.Categorie ?? string.Empty,
         Serie = l.Coureur.Serie ?? string.Empty,
         Temps = l.Coureur.Temps.ToString(@"hh\:mm\:ss\.f", Inv),
-        Ecart = l.EcartTours > 0 ? $"+{l.EcartTours} tour(s)" : l.Rang == 1 ? string.Empty : "+" + l.Ecart.ToString(@"mm\:ss\.f", Inv)
+        Ecart = l.EcartTours > 0 ? $"+{l.EcartTours} tour(s)" : l.Rang == 1 ? string.Empty : "+" + (l.Ecart >= TimeSpan.FromHours(1) ? ((long)l.Ecart.TotalHours).ToString(Inv) + ":" : string.Empty) + l.Ecart.ToString(@"mm\:ss\.f", Inv)
     };
 
     private static string LibelleStatut(StatutCoureur statut) => statut switch
