@@ -115,8 +115,10 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
         var liste = await _courses.GetAllAsync();
         Courses.Clear();
         foreach (var c in liste) Courses.Add(c);
+        var precedente = CourseSelectionnee;
         CourseSelectionnee = Courses.FirstOrDefault(c => c.Id == _session.ActiveCourseId) ?? Courses.FirstOrDefault();
-        await ChargerAsync();
+        // A changed selection already starts a reload through OnCourseSelectionneeChanged.
+        if (EqualityComparer<Course?>.Default.Equals(precedente, CourseSelectionnee)) await ChargerAsync();
     }
 
     private async Task ChargerAsync()
