@@ -36,6 +36,7 @@ public partial class EngagementsViewModel : ObservableObject, IAsyncLoad
     [ObservableProperty] private string _message = string.Empty;
     private IReadOnlyList<string> _categoriesCourse = [];
     private IReadOnlyList<string> _seriesCourse = [];
+    private int _chargement;
 
     public EngagementsViewModel(
         IEngagementRepository engagements,
@@ -102,12 +103,14 @@ public partial class EngagementsViewModel : ObservableObject, IAsyncLoad
     {
         // The list and the cached labels are cleared first, so a null selection or a course that
         // no longer exists leaves empty lists and no stale data.
+        var jeton = ++_chargement;
         Engagements.Clear();
         _categoriesCourse = [];
         _seriesCourse = [];
         if (CourseSelectionnee is null) return;
 
         var course = await _courses.GetAsync(CourseSelectionnee.Id);
+        if (jeton != _chargement) return;
         if (course is not null)
         {
             // The category and series labels are cached here and passed to the edit and import
@@ -116,7 +119,9 @@ public partial class EngagementsViewModel : ObservableObject, IAsyncLoad
             _seriesCourse = course.Series.Select(s => s.Libelle).ToList();
         }
 
-        foreach (var e in await _engagements.GetByCourseAsync(CourseSelectionnee.Id)) Engagements.Add(e);
+        var liste = await _engagements.GetByCourseAsync(CourseSelectionnee.Id);
+        if (jeton != _chargement) return;
+        foreach (var e in liste) Engagements.Add(e);
     }
 
     /// <summary>Tri par colonne (état en mémoire).</summary>
