@@ -92,7 +92,14 @@ public partial class PartantsViewModel : ObservableObject, IAsyncLoad
             return;
         }
 
-        await EnregistrerAsync();
+        try
+        {
+            await EnregistrerAsync();
+        }
+        catch (Exception ex)
+        {
+            Message = "Échec de l'enregistrement : " + ex.Message;
+        }
     }
 
     [RelayCommand]
