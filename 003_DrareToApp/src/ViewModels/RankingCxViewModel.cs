@@ -245,9 +245,10 @@ public partial class RankingCxViewModel : ObservableObject
         }
 
         AfficherApercu(ligne);
-        // Choosing or removing a file changes whether any row can be published, and Occupe did not
-        // change, so the command has to be told directly.
+        // Choosing or removing a file changes whether any row can be published or removed, and
+        // Occupe did not change, so the commands have to be told directly.
         PublierCommand.NotifyCanExecuteChanged();
+        RetirerCommand.NotifyCanExecuteChanged();
     }
 
     [RelayCommand(CanExecute = nameof(PeutRetirer))]
