@@ -176,6 +176,11 @@ public static class MappageAncienneVersion
                 while (i < source.Length && char.IsLetter(source[i]))
                     i++;
                 var mot = source[debutMot..i];
+                if (mot.Length == 0 && i < source.Length)
+                {
+                    i++;
+                    continue;
+                }
                 while (i < source.Length && (char.IsDigit(source[i]) || source[i] == '-'))
                     i++;
                 if (i < source.Length && source[i] == ' ')

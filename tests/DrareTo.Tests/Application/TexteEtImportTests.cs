@@ -47,6 +47,7 @@ public class TexteEtImportTests
             MappageAncienneVersion.TexteDepuisRtf(@"{\rtf1{\fonttbl{\f0 Arial;}}Caf\'e9 \'80\par Cr\'e8me\tab x \{1\}}"));
         Assert.Equal("brut", MappageAncienneVersion.TexteDepuisRtf(" brut "));
         Assert.Null(MappageAncienneVersion.TexteDepuisRtf(@"{\rtf1{\info{\title T}}}"));
+        Assert.Equal("Texte", MappageAncienneVersion.TexteDepuisRtf(@"{\rtf1{\*\generator Riched20 10.0;}Texte}"));
     }
 
     [Fact]
