@@ -86,14 +86,16 @@ public static class AnalyseurTag
         }
 
         // Format HH MM SS suivi des 2 chiffres du compteur 10 ms. On lit
-        // les 11 premiers caractères de la zone d'heure et on extrait les
-        // chiffres (espaces traités comme 0).
+        // les 11 premiers caractères de la zone d'heure, on retire les espaces
+        // séparateurs entre les paires et on extrait les chiffres (autres
+        // espaces traités comme 0).
         if (texte.Length < LongueurHeure)
         {
             return null;
         }
 
         var chiffres = new string(texte.AsSpan(0, LongueurHeure).ToArray()
+            .Where((c, i) => i % 3 != 2 || c != ' ')
             .Select(c => c == ' ' ? '0' : c).Where(char.IsDigit).ToArray());
         if (chiffres.Length < 8)
         {

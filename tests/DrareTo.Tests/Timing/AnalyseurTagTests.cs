@@ -15,6 +15,7 @@ public class AnalyseurTagTests
     {
         Assert.Equal(new ImpulsionTag(4, new TimeSpan(0, 10, 5, 30, 120)), AnalyseurTag.Analyser(Trame(4, "   10053012")));
         Assert.Equal(new TimeSpan(0, 9, 5, 30, 70), AnalyseurTag.Analyser(Trame(1, "    9053007"))!.Heure);
+        Assert.Equal(new TimeSpan(0, 9, 5, 30, 70), AnalyseurTag.Analyser(Trame(1, " 9 05 30 07"))!.Heure);
         Assert.Equal(new TimeSpan(0, 10, 5, 30, 500), AnalyseurTag.Analyser(Trame(2, "10:05:30.5  "))!.Heure);
         Assert.True(AnalyseurTag.Analyser(Trame(4, "   10053012"))!.EstArrivee);
         Assert.Null(AnalyseurTag.Analyser(Trame(4, "   25053012")));
