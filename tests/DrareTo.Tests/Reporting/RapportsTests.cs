@@ -178,6 +178,24 @@ public class RapportsTests
     }
 
     [Fact]
+    public void Ecarts_d_une_heure_totaux_d_un_jour_et_presse_de_130_classes()
+    {
+        var longs = new[] { 21600, 21700, 22000, 25325 }.Select((s, i) => C(i + 1, $"COUREUR{i} Prénom", "VC Lyon", "Senior", "Open 1", s)).ToList();
+        var scratch = MoteurClassement.ClasserSelonArrivee(longs);
+        var equipes = MoteurClassement.ClasserEquipe(scratch, ModeEquipe.Temps, 4);
+
+        Assert.Contains("+1:02:05.0", Assert.Single(Pages(new ClassementReport().Generer(Entete,
+            new ClassementCourse(TypeCourse.Route, scratch, [], [], equipes, []), sections: SectionsClassement.Scratch))));
+        Assert.Contains("25:10:25", Assert.Single(Pages(new ClassementEquipeReport().Generer(Entete, equipes, auxPoints: false))));
+
+        var nombreux = Classement(Enumerable.Range(1, 130)
+            .Select(i => C(i, $"COUREUR{i:000} Prénom", "VC Lyon", "Senior", "Open 1", 3600 + i)).ToList()).Scratch;
+        var presse = Pages(new ClassementPresseReport().Generer(Entete, nombreux, new Dictionary<int, string>()));
+        Assert.Equal(2, presse.Count);
+        Assert.Contains("COUREUR110", presse[0]);
+    }
+
+    [Fact]
     public void Classement_contre_la_montre_par_sections_et_officieux()
     {
         var coureurs = new List<CoureurClm>
