@@ -143,11 +143,13 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             var temps = r.Temps ?? TimeSpan.Zero;
             // Lapped riders show their lap deficit and out-of-time riders show a label instead of
             // a gap. The first row, and any time not slower than the reference, shows no gap. For
-            // example, 01:02:30 against 01:00:00 shows "+02:30". The mm:ss format drops whole
-            // hours from the gap.
+            // example, 01:02:30 against 01:00:00 shows "+02:30". A gap of an hour or more keeps its
+            // full hours before the minutes.
             var ecart = r.ToursDeRetard > 0 ? $"à {r.ToursDeRetard} tour(s)"
                 : horsDelais ? "Hors délais"
-                : i == 0 || temps <= meilleur ? string.Empty : "+" + (temps - meilleur).ToString("mm\\:ss", Inv);
+                : i == 0 || temps <= meilleur ? string.Empty
+                : "+" + (temps - meilleur >= TimeSpan.FromHours(1) ? ((long)(temps - meilleur).TotalHours).ToString(Inv) + ":" : string.Empty)
+                  + (temps - meilleur).ToString("mm\\:ss", Inv);
             Classement.Add(new ArriveeClasse(
                 r.EngagementId, i + 1,
                 r.Engagement.Dossard,
