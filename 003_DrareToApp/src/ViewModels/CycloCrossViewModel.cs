@@ -109,8 +109,8 @@ public partial class CycloCrossViewModel : ObservableObject, IAsyncLoad
         // While the saved mode is being read, _modeCharge stays false so that setting
         // ModeValidation neither shows a message nor writes the setting back.
         _modeCharge = false;
-        var params0 = await _parametres.GetAsync();
-        ModeValidation = params0.CxValidationTroisEntrees ? 1 : 0;
+        var parametres = await _parametres.GetAsync();
+        ModeValidation = parametres.CxValidationTroisEntrees ? 1 : 0;
         _modeCharge = true;
         var liste = await _courses.GetAllAsync();
         Courses.Clear();
