@@ -144,7 +144,7 @@ public partial class GrillesFfcViewModel : ObservableObject, IAsyncLoad
         var prochainePlace = Prix.Count == 0 ? 1 : Prix.Max(p => p.Place ?? 0) + 1;
         // Null means the grid has no limit (NombrePrix null or not positive); otherwise the dialog
         // is told how many prizes still fit, e.g. limit 8 with 5 prizes gives 3.
-        var nbRestant = nombrePrix is > 0 ? nombrePrix - Prix.Count : (int?)null;
+        var nbRestant = nombrePrix is > 0 ? nombrePrix - Prix.Count : null;
         // The callback lets the dialog reload this grid's prizes while it stays open, without
         // resetting the grid selection.
         if (_dialogs.EditerPrixLocal(null, Selection.Id, prochainePlace, nbRestant, () => RefreshPrixAsync()))

@@ -97,7 +97,7 @@ public partial class TranspondeursViewModel : ObservableObject
             // Any extension other than .xlsx, including the "Tous" filter, is read as JSON.
             IEnumerable<(int? NumeroRapide, string? Numero)> rows =
                 Path.GetExtension(dlg.FileName).Equals(".xlsx", StringComparison.OrdinalIgnoreCase)
-                    ? _import.LireXlsx(dlg.FileName).Select(r => ((int?)r.NumeroRapide, r.Numero))
+                    ? _import.LireXlsx(dlg.FileName).Select(r => (r.NumeroRapide, r.Numero))
                     : await LireJsonAsync(dlg.FileName);
             liste = ConstruireListe(rows);
         }
