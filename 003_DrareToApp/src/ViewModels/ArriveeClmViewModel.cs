@@ -133,9 +133,9 @@ public partial class ArriveeClmViewModel : ObservableObject, IPassageClmSink, IA
         }
 
         EtatChrono = "Connexion…";
-        // The second argument (7000) is passed with the address to ConnecterAsync; the result
-        // decides both the button text and the state.
-        ChronoConnecte = await _chrono.ConnecterAsync(AdresseChrono, 7000);
+        // The second argument (ChronoTag.PortParDefaut) is passed with the address to ConnecterAsync;
+        // the result decides both the button text and the state.
+        ChronoConnecte = await _chrono.ConnecterAsync(AdresseChrono, ChronoTag.PortParDefaut);
         TexteBoutonChrono = ChronoConnecte ? "Déconnecter" : "Connecter chrono";
         if (!ChronoConnecte)
             EtatChrono = "Chrono non connecté";

@@ -150,9 +150,9 @@ public partial class GrilleCxViewModel : ObservableObject, IAsyncLoad
             var entete = new EnTeteClassement(course.Nom, course.Lieu, course.Date,
                 course.CodeEpreuve, LibelleDiscipline(course.Type),
                 course.ClubOrganisateur?.Nom);
-            // 8 is passed to the report generator as a fixed argument.
+            // CoureursParLigne is passed to the report generator as a fixed argument.
             var apercu = _rapport.Generer(entete, TypeSelectionne?.Libelle ?? string.Empty,
-                places, 8, course.EnteteImage);
+                places, IGrilleCxService.CoureursParLigne, course.EnteteImage);
             _dialogs.AfficherApercu("Grille de départ", apercu,
                 $"grille-depart-{DocumentExport.Slug(course.Nom)}-{course.Date:yyyyMMdd}.pdf");
             Message = $"{places.Count} coureur(s) à imprimer.";
