@@ -83,7 +83,7 @@ public partial class CourseEditViewModel : ObservableObject
     [ObservableProperty] private CategoriePossible? _categorieAAjouter;
     [ObservableProperty] private SeriePossible? _serieAAjouter;
 
-    // ---- Image d'entête (FR-022-14) — optionnelle ----
+    // ---- Image d'entête — optionnelle ----
     [ObservableProperty] private byte[]? _enteteImage;
     public ImageSource? EnteteApercu => ToImage(EnteteImage);
     public bool ABonneEntete => EnteteImage is { Length: > 0 };
@@ -392,7 +392,7 @@ public partial class CourseEditViewModel : ObservableObject
             NombreDeToursClm = NombreDeToursClm,
             ClubOrganisateurId = clubId,
             GrilleDePrixId = GrilleSelectionnee?.Id,
-            // Image d'entête (FR-022-14)
+            // Image d'entête
             EnteteImage = EnteteImage,
             // Profil de la course
             DistanceKm = DistanceKm,

@@ -4,7 +4,7 @@ using DrareTo.Domain.Enums;
 
 namespace DrareTo.App.ViewModels;
 
-/// <summary>Vue-modèle d'édition d'un engagement (Sprint 4).</summary>
+/// <summary>Vue-modèle d'édition d'un engagement.</summary>
 public partial class EngagementEditViewModel : ObservableObject
 {
     /// <summary>

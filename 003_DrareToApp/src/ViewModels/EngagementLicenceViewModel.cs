@@ -7,7 +7,7 @@ using DrareTo.Domain.Entities;
 namespace DrareTo.App.ViewModels;
 
 /// <summary>
-/// VM d'engagement par licence (US-009 / Sprint 8) : recherche par UCI / n° licence,
+/// VM d'engagement par licence : recherche par UCI / n° licence,
 /// aperçu des détails du licencié puis création d'un engagement avec dossard.
 /// </summary>
 public partial class EngagementLicenceViewModel : ObservableObject

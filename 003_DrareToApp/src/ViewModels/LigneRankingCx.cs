@@ -8,7 +8,7 @@ using DrareTo.Domain.Enums;
 namespace DrareTo.App.ViewModels;
 
 /// <summary>
-/// V3.53.2: ligne d'une fenêtre — le fichier fixe du ranking, ce qu'il contient pour la
+/// Ligne d'une fenêtre — le fichier fixe du ranking, ce qu'il contient pour la
 /// course locale, et le bouton de sélection du fichier proposé.
 /// </summary>
 public sealed partial class LigneRankingCx : ObservableObject

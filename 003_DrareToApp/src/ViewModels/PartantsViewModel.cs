@@ -12,7 +12,7 @@ using DrareTo.Application.Sync;
 
 namespace DrareTo.App.ViewModels;
 
-/// <summary>V3.21: éditeur de partants — cocher/décocher les engagés de la course ouverte, avec tout/aucun.</summary>
+/// <summary>Éditeur de partants — cocher/décocher les engagés de la course ouverte, avec tout/aucun.</summary>
 public partial class PartantsViewModel : ObservableObject, IAsyncLoad
 {
     /// <summary>
@@ -83,7 +83,7 @@ public partial class PartantsViewModel : ObservableObject, IAsyncLoad
     /// </summary>
     private void MajResume() => Message = $"{Partants.Count(p => p.EstPartant)} partant(s) sur {Partants.Count} engagé(s).";
 
-    /// <summary>V3.24: l'état prend effet au changement de la case.</summary>
+    /// <summary>L'état prend effet au changement de la case.</summary>
     private async void OnPartantRowChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
         // Other row properties changing do not save anything.
@@ -143,7 +143,7 @@ public partial class PartantsViewModel : ObservableObject, IAsyncLoad
         MajResume();
     }
 
-    /// <summary>V3.22: édite la liste des partants — la liste avec la sélection courante, avant le départ.</summary>
+    /// <summary>Édite la liste des partants — la liste avec la sélection courante, avant le départ.</summary>
     [RelayCommand]
     private async Task ImprimerPartants()
     {

@@ -5,7 +5,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.App.ViewModels;
 
-/// <summary>V3.27: formulaire modal d'un prix de grille — place et prix.</summary>
+/// <summary>Formulaire modal d'un prix de grille — place et prix.</summary>
 public partial class PrixEditViewModel : ObservableObject
 {
     private readonly IReferenceRepository _repo;
