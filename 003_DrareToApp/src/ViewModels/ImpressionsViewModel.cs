@@ -17,7 +17,7 @@ using DrareTo.Domain.Enums;
 namespace DrareTo.App.ViewModels;
 
 /// <summary>
-/// Menu Impressions (cahier 18.2-18.3) — classements, PDF en aperçu, exports papier.
+/// Menu Impressions — classements, PDF en aperçu, exports papier.
 /// </summary>
 public partial class ImpressionsViewModel : ObservableObject
 {
@@ -108,7 +108,7 @@ public partial class ImpressionsViewModel : ObservableObject
 
     /// <summary>
     /// Si des temps de tours sont enregistrés pour la course (cyclo-cross ou transpondeurs), demande s'il
-    /// faut les afficher (7.7) ; retourne <see langword="true"/> si le classement est imprimé avec ces temps.
+    /// faut les afficher ; retourne <see langword="true"/> si le classement est imprimé avec ces temps.
     /// Les courses en ligne n'ont pas de temps de tour enregistré : aucune question n'est posée.
     /// </summary>
     private async Task<bool> DemanderAfficherToursAsync(int courseId)
@@ -263,7 +263,7 @@ public partial class ImpressionsViewModel : ObservableObject
         }
     }
 
-    /// <summary>RC-363 — create the cicleweb XLSX (one row per classified rider) and let the user save it.</summary>
+    /// <summary>Create the cicleweb XLSX (one row per classified rider) and let the user save it.</summary>
     private async Task CreerFichierCicleAsync()
     {
         if (_session.ActiveCourseId <= 0)
@@ -444,7 +444,7 @@ public partial class ImpressionsViewModel : ObservableObject
         }
     }
 
-    /// <summary>21.A8 — libellés abrégés des catégories/séries (référentiel FFC), une seule fois par édition.</summary>
+    /// <summary>Libellés abrégés des catégories/séries (référentiel FFC), une seule fois par édition.</summary>
     private async Task<AbreviationsReference> AbreviationsAsync()
     {
         var categories = await _references.GetCategoriesAsync();
@@ -452,7 +452,7 @@ public partial class ImpressionsViewModel : ObservableObject
         return AbreviationsReference.Construire(categories, series);
     }
 
-    /// <summary>21.A7 — catégorie + série abrégées par identifiant d'engagement.</summary>
+    /// <summary>Catégorie + série abrégées par identifiant d'engagement.</summary>
     private async Task<Dictionary<int, string>> CatSerParEngagementAsync(IReadOnlyList<Engagement> engages)
     {
         var abrev = await AbreviationsAsync();
@@ -460,7 +460,7 @@ public partial class ImpressionsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Demande (optionnelle) les temps de tours (7.7), établit le classement structuré (RC-130) et génère le document.
+    /// Demande (optionnelle) les temps de tours, établit le classement structuré et génère le document.
     /// </summary>
     private async Task AfficherClassementAsync(
         string titre,
@@ -508,8 +508,8 @@ public partial class ImpressionsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Découpage du classement CLM en fonction des cases «Présenter par catégorie / série» cochées (cahier
-    /// 7.3.15, RC-399) : une seule case cochée produit une section par valeur ; deux cases cochées et imbriquées
+    /// Découpage du classement CLM en fonction des cases «Présenter par catégorie / série» cochées :
+    /// une seule case cochée produit une section par valeur ; deux cases cochées et imbriquées
     /// combinent les deux (ordre paramétrable). Sinon, le classement scratch unique.
     /// </summary>
     private static DecoupageClassementClm DecoupageClm(SectionsClassement sections, bool serieAvantCategorie, bool imbrique)
@@ -536,8 +536,8 @@ public partial class ImpressionsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Classement CLM individuel (21.A3) : temps intermédiaires par tour, vitesse moyenne, en-tête de la
-    /// Course (RC-275, RC-378-382), éventuellement découpé en sections.
+    /// Classement CLM individuel : temps intermédiaires par tour, vitesse moyenne, en-tête de la
+    /// Course, éventuellement découpé en sections.
     /// </summary>
     private async Task AfficherClassementClmAsync(string titre, Course course, ClassementCourse classement, bool officieux, DecoupageClassementClm decoupage = DecoupageClassementClm.Scratch)
     {
@@ -605,14 +605,14 @@ public partial class ImpressionsViewModel : ObservableObject
         Message = $"{resultats.Count} coureur(s) classé(s)" + (decoupage == DecoupageClassementClm.Scratch ? "." : $", {sectionsClassement.Count} section(s).");
     }
 
-    /// <summary>Sections du classement CLM d'après le découpage (8.8), triées par catégorie puis série, les vides en dernier.</summary>
+    /// <summary>Sections du classement CLM d'après le découpage, triées par catégorie puis série, les vides en dernier.</summary>
     private static IReadOnlyList<SectionClassementClm> Sections(
         IReadOnlyList<(CoureurClm Coureur, string? Categorie, string? Serie)> coureurs,
         IReadOnlyList<CoureurArrivee> horsClasses,
         DecoupageClassementClm decoupage,
         Func<CoureurArrivee, CoureurArrivee> abreger)
     {
-        // Clé d'une section en fonction du découpage (8.8) : catégorie, série, les deux ou les deux inversés.
+        // Clé d'une section en fonction du découpage : catégorie, série, les deux ou les deux inversés.
         string CleSection(string? categorie, string? serie) => decoupage switch
         {
             DecoupageClassementClm.Categorie => Libelle(categorie, string.Empty),
@@ -655,7 +655,7 @@ public partial class ImpressionsViewModel : ObservableObject
     internal static (bool Vide, string Texte) CleTri(string? libelle)
         => (string.IsNullOrWhiteSpace(libelle), (libelle ?? string.Empty).Trim().ToUpperInvariant());
 
-    /// <summary>Découpage d'un classement CLM individuel en plusieurs sections d'après les cases cochées (8.8).</summary>
+    /// <summary>Découpage d'un classement CLM individuel en plusieurs sections d'après les cases cochées.</summary>
     private enum DecoupageClassementClm
     {
         /// <summary>Pas de case cochée : un seul classement scratch.</summary>
