@@ -1,6 +1,6 @@
 namespace DrareTo.App;
 
-/// <summary>Assistant «Importer un ancien tableur» <c>[11-AncienTableur-Import-V1 §8.2]</c> :
+/// <summary>Assistant «Importer un ancien tableur» :
 /// code-behind minimal, la logique portée par un <see cref="ViewModels.AncienImportViewModel"/>.
 /// <see cref="ViewModels.AncienImportViewModel.CloseRequested"/> fixe le résultat de la boîte
 /// et la ferme ; le view model est libéré à la fermeture quoi qu'il advienne.</summary>

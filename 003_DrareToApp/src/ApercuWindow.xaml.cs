@@ -18,10 +18,8 @@ using ScrollViewer = System.Windows.Controls.ScrollViewer;
 
 namespace DrareTo.App;
 
-/// <summary>Fenêtre d'aperçu des documents PDF <c>[Book-Edition §10.5]</c>
-/// (et <c>[Doc-Licence-EULA §2.5]</c>) : affiche les pages rendues en images,
-/// avec Imprimer / Exporter. Données + rendu tout en <c>DrareTo.Application</c>
-/// <c>[RULE-001]</c>.</summary>
+/// <summary>Fenêtre d'aperçu des documents PDF : affiche les pages rendues en images,
+/// avec Imprimer / Exporter. Données + rendu tout en <c>DrareTo.Application</c>.</summary>
 public partial class ApercuWindow : Window, INotifyPropertyChanged
 {
     private const double LargeurBase = 680; // largeur d'une page à 100 %
