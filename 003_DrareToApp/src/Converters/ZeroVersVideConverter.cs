@@ -27,15 +27,15 @@ public sealed class ZeroVersVideConverter : IValueConverter
         var text = value as string;
         // Nullable targets are unwrapped, so an int? or double? binding gets 0 rather than null
         // when the field is empty.
-        var métriqueNulle = Nullable.GetUnderlyingType(targetType) ?? targetType;
+        var typeCible = Nullable.GetUnderlyingType(targetType) ?? targetType;
         if (string.IsNullOrWhiteSpace(text))
         {
             // The result is boxed as the target's numeric type, because a boxed int would not
             // convert to a double property.
-            return métriqueNulle == typeof(double) ? 0.0 : (object)0;
+            return typeCible == typeof(double) ? 0.0 : (object)0;
         }
 
-        if (métriqueNulle == typeof(double))
+        if (typeCible == typeof(double))
         {
             return double.TryParse(text, NumberStyles.Any, culture, out double d) ? d : 0.0;
         }
