@@ -76,10 +76,9 @@ public partial class ApercuWindow : Window, INotifyPropertyChanged
 
     private void Zoom(double facteur)
     {
-        var v = PageWidth * facteur;
         // Clamping at 200 and 2400 keeps the width between about 29 % and 353 % of the 680 base
         // width; each step multiplies or divides by 1.2.
-        PageWidth = Math.Clamp(v, 200, 2400);
+        PageWidth = Math.Clamp(PageWidth * facteur, 200, 2400);
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

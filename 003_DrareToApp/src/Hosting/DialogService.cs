@@ -28,8 +28,7 @@ public sealed class DialogService : IDialogService
 
     public async Task OuvrirParametresAsync()
     {
-        var window = new ParametragesWindow(_services.GetRequiredService<ParametragesViewModel>()) { Owner = ActiveOwner() };
-        window.ShowDialog();
+        new ParametragesWindow(_services.GetRequiredService<ParametragesViewModel>()) { Owner = ActiveOwner() }.ShowDialog();
         // The method is async only to fit the interface; the window is shown modally and nothing
         // is awaited.
         await Task.CompletedTask;
@@ -366,8 +365,7 @@ public sealed class DialogService : IDialogService
         var vm = _services.GetRequiredService<CourseEditViewModel>();
         await vm.LoadAsync(courseId);
         // The owner is always the main window here rather than the active one.
-        var window = new CourseEditWindow(vm) { Owner = System.Windows.Application.Current.MainWindow };
-        return window.ShowDialog() == true;
+        return new CourseEditWindow(vm) { Owner = System.Windows.Application.Current.MainWindow }.ShowDialog() == true;
     }
 
     public async Task GererGrillesAsync()
