@@ -12,7 +12,7 @@ public partial class AstuceImportWindow : Window
     {
         InitializeComponent();
         // The checkbox reflects the saved state; closing by either button rewrites it.
-        NePlusAfficherBox.IsChecked = AstucesDemarrage.EstMasquee("astuce-import-masque.txt");
+        NePlusAfficherBox.IsChecked = AstucesDemarrage.EstMasquee(AstucesDemarrage.ImportAncien);
     }
 
     private void Importer_Click(object sender, RoutedEventArgs e) => Fermer(ouvrirImport: true);
@@ -22,7 +22,7 @@ public partial class AstuceImportWindow : Window
     private void Fermer(bool ouvrirImport)
     {
         AstucesDemarrage.Masquer(
-            "astuce-import-masque.txt",
+            AstucesDemarrage.ImportAncien,
             NePlusAfficherBox.IsChecked == true);
         // Read by the caller after ShowDialog to decide whether to open the import.
         OuvrirImport = ouvrirImport;

@@ -27,7 +27,7 @@ public partial class ShellWindow : Window
 
             // Astuce import transpondeurs : affichée au démarrage à chaque
             // ouverture, sauf si l'utilisateur a coché « Ne plus afficher ».
-            if (!AstucesDemarrage.EstMasquee("astuce-import-masque.txt"))
+            if (!AstucesDemarrage.EstMasquee(AstucesDemarrage.ImportAncien))
                 viewModel.OuvrirAstuceImportCommand.Execute(null);
 
             // Checks CanExecute so that startup never forces the command when it is unavailable.
