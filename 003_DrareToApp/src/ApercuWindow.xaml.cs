@@ -18,10 +18,8 @@ using ScrollViewer = System.Windows.Controls.ScrollViewer;
 
 namespace DrareTo.App;
 
-/// <summary>Fenêtre d'aperçu des documents PDF <c>[Book-Edition §10.5]</c>
-/// (et <c>[Doc-Licence-EULA §2.5]</c>) : affiche les pages rendues en images,
-/// avec Imprimer / Exporter. Données + rendu tout en <c>DrareTo.Application</c>
-/// <c>[RULE-001]</c>.</summary>
+/// <summary>Fenêtre d'aperçu des documents PDF : affiche les pages rendues en images,
+/// avec Imprimer / Exporter. Données + rendu tout en <c>DrareTo.Application</c>.</summary>
 public partial class ApercuWindow : Window, INotifyPropertyChanged
 {
     private const double LargeurBase = 680; // largeur d'une page à 100 %
@@ -78,10 +76,9 @@ public partial class ApercuWindow : Window, INotifyPropertyChanged
 
     private void Zoom(double facteur)
     {
-        var v = PageWidth * facteur;
         // Clamping at 200 and 2400 keeps the width between about 29 % and 353 % of the 680 base
         // width; each step multiplies or divides by 1.2.
-        PageWidth = Math.Clamp(v, 200, 2400);
+        PageWidth = Math.Clamp(PageWidth * facteur, 200, 2400);
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;
