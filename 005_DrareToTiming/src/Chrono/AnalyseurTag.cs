@@ -107,7 +107,7 @@ public static class AnalyseurTag
         var heure = int.Parse(chiffres[..2], CultureInfo.InvariantCulture);
         var minute = int.Parse(chiffres[2..4], CultureInfo.InvariantCulture);
         var seconde = int.Parse(chiffres[4..6], CultureInfo.InvariantCulture);
-        var cmte = int.Parse(chiffres[6..], CultureInfo.InvariantCulture);
+        var compteur = int.Parse(chiffres[6..], CultureInfo.InvariantCulture);
 
         if (heure > 23 || minute > 59 || seconde > 59)
         {
@@ -115,7 +115,7 @@ public static class AnalyseurTag
         }
 
         // Compteur en dizaines de millisecondes (0 à 99) → résolution 10 ms.
-        return new TimeSpan(0, heure, minute, seconde, cmte * 10);
+        return new TimeSpan(0, heure, minute, seconde, compteur * 10);
     }
 
     /// <summary>
