@@ -49,11 +49,11 @@ public sealed record RepartitionDroits(
         // Accès internet : la catégorie « accès » compte comme U19-Sen.
         var internet = lignes.Where(x => x.e.Internet)
             .Select(x => (x.e, ligne: x.ligne == Ligne.Access ? Ligne.U19Sen : x.ligne)).ToList();
-        int NombreInternet(Ligne t) => internet.Count(x => x.ligne == t);
+        int NombreInternet(Ligne ligne) => internet.Count(x => x.ligne == ligne);
         // Picks the most frequent positive amount, and the higher amount on a tie. Amounts 5, 5,
         // 7, 7 and 10 give 7. Returns null when no entry of this line has a positive amount.
-        decimal? TarifInternet(Ligne y) => NombreInternet(y) == 0 ? null
-            : internet.Where(x => x.ligne == y && x.e.Montant is > 0)
+        decimal? TarifInternet(Ligne ligne) => NombreInternet(ligne) == 0 ? null
+            : internet.Where(x => x.ligne == ligne && x.e.Montant is > 0)
                 .GroupBy(x => x.e.Montant!.Value)
                 .OrderByDescending(g => g.Count()).ThenByDescending(g => g.Key)
                 .Select(g => (decimal?)g.Key).FirstOrDefault();
