@@ -23,7 +23,7 @@ public interface IChronoTag : IDisposable
     /// Connecte la socket au chronomètre. Aucune nouvelle tentative n'est
     /// faite en cas d'échec : la reconnexion est à la charge de l'appelant.
     /// </summary>
-    Task<bool> ConnecterAsync(string adresse, int port = 7000, CancellationToken ct = default);
+    Task<bool> ConnecterAsync(string adresse, int port = ChronoTag.PortParDefaut, CancellationToken ct = default);
 
     /// <summary>Ferme la socket.</summary>
     Task DeconnecterAsync();
