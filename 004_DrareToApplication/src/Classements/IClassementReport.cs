@@ -5,7 +5,7 @@ namespace DrareTo.Application.Classements;
 /// <summary>Document de classement : affichage et impression.</summary>
 public interface IClassementReport
 {
-    /// <summary><paramref name="abreviations"/> = point de suivi R2 : libellés courts
+    /// <summary><paramref name="abreviations"/> : libellés courts
     /// (« PA/PP/…», « pts », « —» manquant) ; null ⇒ libellés longs (vérifiage).</summary>
     DocumentApercu Generer(EnTeteClassement entete, ClassementCourse classement,
         bool afficherTours = false, SectionsClassement sections = SectionsClassement.Tout,

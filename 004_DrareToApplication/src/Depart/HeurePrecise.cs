@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace DrareTo.Application.Depart;
 
-/// <summary>Heures de départ au millième de seconde (F8b-CORR-2), saisie masquée façon montre de sport.</summary>
+/// <summary>Heures de départ au millième de seconde, saisie masquée façon montre de sport.</summary>
 public static class HeurePrecise
 {
     /// <summary>Nombre maximal de chiffres après la seconde (millièmes).</summary>

@@ -4,35 +4,34 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Depart;
 
-/// <summary>Une grille de cyclo-cross construite (F8-AJOUT-5-grille-auto).</summary>
+/// <summary>Une grille de cyclo-cross construite.</summary>
 public sealed record GrilleCxConstruite(
     IReadOnlyList<GrilleCxLigne> Lignes,
     DateTime? RankingHorsLigneDu,
     bool RankingAbsent = false);
 
-/// <summary>Un départ pendulaire : heure, dossard, coureur et club (F8-AJOUT-10-pendulaire).</summary>
+/// <summary>Un départ pendulaire : heure, dossard, coureur et club.</summary>
 public sealed record DepartPendule(TimeSpan Heure, int Dossard, string NomCoureur, string Club);
 
-/// <summary>Un fichier publié sur le tableau des rankings (F8-LOT-24-import-ranking-auto).</summary>
+/// <summary>Un fichier publié sur le tableau des rankings.</summary>
 public sealed record FichierRankingCx(string Libelle, string NomFichier, bool EstUci);
 
-/// <summary>Un coureur dans un tableau des rankings : son rang, sa licence et ses points (F8-LOT-24-import-ranking-auto).</summary>
+/// <summary>Un coureur dans un tableau des rankings : son rang, sa licence et ses points.</summary>
 public sealed record EntreeRankingCx(int Rang, string UciId, string Nom, string Points);
 
 /// <summary>
-/// Le résultat de l'analyse d'un ranking, avant toute correspondance (F8-LOT-24-import-ranking-auto).
+/// Le résultat de l'analyse d'un ranking, avant toute correspondance.
 /// </summary>
 public sealed record AnalyseRankingCx(
     IReadOnlyList<EntreeRankingCx> Entrees,
     int LignesIgnorees,
     IReadOnlyList<string> Alertes);
 
-/// <summary>Les rankings publiés par la FPC, le mot de passe et les noms de fichiers (F8-LOT-24-import-ranking-auto).</summary>
+/// <summary>Les rankings publiés par la FPC, le mot de passe et les noms de fichiers.</summary>
 public static class RankingCx
 {
     /// <summary>
-    /// Les huit tableaux régionaux et les deux tableaux seniors UCI, dans l'ordre d'affichage du tableau
-    /// (F8-LOT-24-import-ranking-auto).
+    /// Les huit tableaux régionaux et les deux tableaux seniors UCI, dans l'ordre d'affichage du tableau.
     /// </summary>
     public static IReadOnlyList<FichierRankingCx> Fichiers { get; } =
     [
@@ -74,7 +73,7 @@ public static class RankingCx
         _ => null,
     };
 
-    /// <summary>Vrai si <paramref name="motDePasse"/> ouvre les tableaux (F8-LOT-24-import-ranking-auto).</summary>
+    /// <summary>Vrai si <paramref name="motDePasse"/> ouvre les tableaux.</summary>
     public static bool MotDePasseValide(string? motDePasse)
     {
         // Null and empty are refused before hashing, so an empty input never reaches the

@@ -6,7 +6,7 @@ namespace DrareTo.Application.Imports;
 /// </summary>
 /// <param name="CodeEpreuve">
 /// Identifiant court de l'épreuve dans la saison FFC (<c>BBBB_SSSS</c>). Unique en saison, donc
-/// candidat naturel pour l'aligner sur <c>NumeroCourse</c> du domaine au moment de l'import (#181).
+/// candidat naturel pour l'aligner sur <c>NumeroCourse</c> du domaine au moment de l'import.
 /// </param>
 /// <param name="NomCourse">Libellé lisible de l'épreuve.</param>
 /// <param name="Date">Jour de la course.</param>

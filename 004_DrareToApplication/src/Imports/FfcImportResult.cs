@@ -12,7 +12,7 @@ public sealed record FfcImportResult
     public int Ignores { get; init; }
 
     /// <summary>
-    /// Lignes dont le montant a été injecté depuis le fichier CICLE car absent de l'import (#179).
+    /// Lignes dont le montant a été injecté depuis le fichier CICLE car absent de l'import.
     /// </summary>
     public int MontantsCompletes { get; init; }
 
@@ -21,7 +21,7 @@ public sealed record FfcImportResult
 
     /// <summary>
     /// Vrai si le fichier annonce une course (<c>CodeEpreuve</c> d'en-tête) différente du tableau de
-    /// bord (#182).
+    /// bord.
     /// </summary>
     public bool NumeroCourseDifferent { get; init; }
 
@@ -32,7 +32,7 @@ public sealed record FfcImportResult
     public string? NumeroCourseCourse { get; init; }
 
     /// <summary>
-    /// Dossards de l'import en doublon avec un engagé existant. Vide hors conflit. #261
+    /// Dossards de l'import en doublon avec un engagé existant. Vide hors conflit.
     /// </summary>
     public IReadOnlyList<int> DossardsEnConflit { get; init; } = [];
 

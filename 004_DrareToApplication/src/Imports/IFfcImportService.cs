@@ -2,7 +2,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Imports;
 
-/// <summary>Importe la liste des engagés depuis un xlsx FFC (Engages*.xlsx). **[2026-07-M05]**</summary>
+/// <summary>Importe la liste des engagés depuis un xlsx FFC (Engages*.xlsx).</summary>
 public interface IFfcImportService
 {
     /// <summary>Analyse sans rien écrire : présents / à créer dans la licence-clic, ou anomalies.</summary>

@@ -28,7 +28,7 @@ public interface ILicencieRepository
     /// </summary>
     Task UpdateAsync(Licencie licencie, CancellationToken ct = default);
 
-    /// <summary>Identification d'un engagé par son identifiant UCI ou son numéro de licence. **[2026-10-V04]**</summary>
+    /// <summary>Identification d'un engagé par son identifiant UCI ou son numéro de licence.</summary>
     Task<Licencie?> GetByUciOuLicenceAsync(string terme, CancellationToken ct = default);
 
     /// <summary>
@@ -36,7 +36,7 @@ public interface ILicencieRepository
     /// </summary>
     Task<Licencie?> GetByUciIdAsync(string uciId, CancellationToken ct = default);
 
-    // **[2026-08-S3]** synchronisation MySQL (cf. SynchroLicencies.cs)
+    // synchronisation MySQL (cf. SynchroLicencies.cs)
     /// <summary>Licenciés modifiés depuis la dernière synchro réussie (encore jamais synchronisés si null).</summary>
     Task<IReadOnlyList<Licencie>> GetASynchroniserAsync(int max = 2000, CancellationToken ct = default);
 

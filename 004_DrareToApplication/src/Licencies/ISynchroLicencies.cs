@@ -1,6 +1,6 @@
 namespace DrareTo.Application.Licencies;
 
-/// <summary>Synchronisation des licenciés avec le serveur central. **[2026-08-S3]**</summary>
+/// <summary>Synchronisation des licenciés avec le serveur central.</summary>
 public interface ISynchroLicencies
 {
     /// <summary>

@@ -2,7 +2,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Parametres;
 
-/// <summary>Annuaire des adresses de courriels (liste paramétrable). **[2026-08-T03]**</summary>
+/// <summary>Annuaire des adresses de courriels (liste paramétrable).</summary>
 public interface IAdresseMailRepository
 {
     /// <summary>

@@ -17,11 +17,11 @@ public interface IPassageRepository
     Task<IReadOnlyList<Passage>> GetByCourseAsync(int courseId, CancellationToken ct = default);
     /// <summary>Supprime le dernier passage net de l'engagé ; vrai si une ligne a bien été effacée.</summary>
     Task<bool> SupprimerDernierPassageAsync(int courseId, int engagementId, CancellationToken ct = default);
-    /// <summary>Corrige le dernier passage net de l'engagé — date et heure du jour inchangées, seule l'heure change. **[2026-06-18 #40]**</summary>
+    /// <summary>Corrige le dernier passage net de l'engagé — date et heure du jour inchangées, seule l'heure change.</summary>
     Task<bool> ModifierDernierPassageAsync(int courseId, int engagementId, TimeSpan tempsPassage, TimeSpan tempsEnregistre, CancellationToken ct = default);
     /// <summary>Annule le tour refusé par le passage Comptage : supprime tous les passages nets de l'engagé à partir
     /// du tour indiqué (le système recolle les sorties à l'entrée-suivante, l'annulation vaut donc pour l'engagé
-    /// complet). **[2026-06-20 #48]**</summary>
+    /// complet).</summary>
     Task<int> SupprimerPassagesDepuisTourAsync(int courseId, int engagementId, int tour, CancellationToken ct = default);
     /// <summary>
     /// Clears all the timing of the race; it cannot be narrowed to one rider.

@@ -1,6 +1,6 @@
 namespace DrareTo.Application.Passages;
 
-/// <summary>Issue de l'enregistrement d'un relevé (logique R014/R015 + détection de doublon, [2026-05-L01]).</summary>
+/// <summary>Issue de l'enregistrement d'un relevé (logique R014/R015 + détection de doublon).</summary>
 public enum PassageOutcome
 {
     /// <summary>Relevé net d'un transpondeur affecté à un engagé.</summary>

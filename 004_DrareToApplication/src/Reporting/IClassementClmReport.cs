@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Rapport du classement CLM (R051) — une section par (catégorie × série) : classement + hors-classé. **[2026-06-L03] [2026-06-T22]**</summary>
+/// <summary>Rapport du classement CLM (R051) — une section par (catégorie × série) : classement + hors-classé.</summary>
 public interface IClassementClmReport
 {
     /// <summary>
@@ -16,9 +16,9 @@ public interface IClassementClmReport
                            byte[]? logo = null,
                            bool officieux = false);
 
-    // **[2026-08-V12]** Sections CLM déjà construites (SectionsClmMapper.ClmVersSections, source unique
-    // partagée UI/serveur) — sert de canal au serveur central quand la V5 est close. **[2026-09-#39]**
-    // **[2026-10-#26]** `officieux`, passé tel quel à EnTetePdf : en-tête OFFICIEUX / officielles aux jugements au
+    // Sections CLM déjà construites (SectionsClmMapper.ClmVersSections, source unique
+    // partagée UI/serveur) — sert de canal au serveur central quand la V5 est close.
+    // `officieux`, passé tel quel à EnTetePdf : en-tête OFFICIEUX / officielles aux jugements au
     // lieu de ETAT CIVIL/NATIONALITE — exactement l'autre report (Generer, ci-dessus).
     DocumentApercu Generer(EnTeteClassement entete,
                            IReadOnlyList<SectionClassementClm> sections,

@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Classement provisoire (officieux) à la demande — trié sur le temps exposé (IReporting.pas GenereClassProv). **[2026-06-L04]**</summary>
+/// <summary>Classement provisoire (officieux) à la demande — trié sur le temps exposé (IReporting.pas GenereClassProv).</summary>
 public interface IClassementOfficieuxReport
 {
     /// <summary>

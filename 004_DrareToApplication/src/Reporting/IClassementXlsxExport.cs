@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Export XLSX du classement. **[2026-08-#27]** ClosedXML, même raison de le faire en .NET que le
+/// <summary>Export XLSX du classement. ClosedXML, même raison de le faire en .NET que le
 /// DOCX (src/server/Reporting) : exploitable tel quel sur un serveur headless. FileSaverPlateforme.Enregistrer
 /// pour l'écriture côté UI (pas File.IO.Path/Directory, réservés à la couche plateforme).</summary>
 public interface IClassementXlsxExport
@@ -12,7 +12,7 @@ public interface IClassementXlsxExport
     /// </summary>
     void Ecrire(string chemin, EnTeteClassement entete, IReadOnlyList<LigneClassementXlsx> lignes);
 
-    // **[2026-09-#43]** Classement CLM (une ligne par coureur, le(s) chrono(s) inter(s) en colonnes
+    // Classement CLM (une ligne par coureur, le(s) chrono(s) inter(s) en colonnes
     // dynamiques selon les points inters réellement présents — titresInters, ordonné par le schéma de
     // points contre-la-montre). L'autre méthode, une seule feuille pour tout le classement, n'a pas le
     // même modèle (colonnes fixes, pas d'intermédiaires) : on n'y touche pas.

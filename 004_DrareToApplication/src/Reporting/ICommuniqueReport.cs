@@ -3,7 +3,7 @@ using DrareTo.Application.Classements;
 namespace DrareTo.Application.Reporting;
 
 /// <summary>Communiqué de course (IReporting.pas FichierCommuniquéTomuss/CallGenereCommunique).
-/// `faitsDeCourse` : texte libre saisi manuellement (Parametrage.ComplementCommunique). **[2026-08-S6]**</summary>
+/// `faitsDeCourse` : texte libre saisi manuellement (Parametrage.ComplementCommunique).</summary>
 public interface ICommuniqueReport
 {
     /// <summary>

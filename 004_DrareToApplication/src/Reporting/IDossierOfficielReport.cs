@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Dossier officiel des résultats (MD Welnezo — DossOfficiel.DrawAll + EnregistrerDossier). **[2026-06-L08/L09]**</summary>
+/// <summary>Dossier officiel des résultats (MD Welnezo — DossOfficiel.DrawAll + EnregistrerDossier).</summary>
 public interface IDossierOfficielReport
 {
     /// <summary>

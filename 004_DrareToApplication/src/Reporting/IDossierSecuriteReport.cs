@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Synthèse de course — éléments pour le PV remis à la sécurité (MD Welnezo — IReporting.GenereBilanPDF). **[2026-06-L10/L11/L12]**</summary>
+/// <summary>Synthèse de course — éléments pour le PV remis à la sécurité (MD Welnezo — IReporting.GenereBilanPDF).</summary>
 public interface IDossierSecuriteReport
 {
     /// <summary>

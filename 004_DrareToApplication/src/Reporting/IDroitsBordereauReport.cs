@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Bordereau-facture des droits (MD Welnezo — CalculDroitsParticipation.ExporteFacture). **[2026-06-L06]**</summary>
+/// <summary>Bordereau-facture des droits (MD Welnezo — CalculDroitsParticipation.ExporteFacture).</summary>
 public interface IDroitsBordereauReport
 {
     /// <summary>

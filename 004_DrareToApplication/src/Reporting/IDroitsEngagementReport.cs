@@ -2,7 +2,7 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Droits d'engagement aux organisateurs (MD Welnezo — CalculDroitsParticipation.ExporteLesDroits). **[2026-06-L05]**</summary>
+/// <summary>Droits d'engagement aux organisateurs (MD Welnezo — CalculDroitsParticipation.ExporteLesDroits).</summary>
 public interface IDroitsEngagementReport
 {
     /// <summary>

@@ -2,12 +2,12 @@ using DrareTo.Application.Classements;
 
 namespace DrareTo.Application.Reporting;
 
-/// <summary>Feuille d'émargement — saisie du temps réel, plusieurs tours par coureur. **[2026-07-P5b]**
-/// **[2026-08-P6b]** Fichier PDF. **2026-09-P6e `vierge`** : mode "à imprimer à l'avance, à remplir à la main"
+/// <summary>Feuille d'émargement — saisie du temps réel, plusieurs tours par coureur.
+/// Fichier PDF. `vierge` : mode "à imprimer à l'avance, à remplir à la main"
 /// (pas la "Feuille d'émargement visuelle" d'Omnium.pas) — `lignes` vides, le coureur étant ensuite recopié
-/// dans la feuille via le panneau d'émargement. **[2026-09-P6f]** `hauteurLigneMm` : pas le même usage en
+/// dans la feuille via le panneau d'émargement. `hauteurLigneMm` : pas le même usage en
 /// vierge (8 mm : le coureur barre son temps au lieu d'écrire le chiffre en grand) qu'en pré-rempli (12 mm,
-/// tel que tiré de ReglementationUCI). **[2026-10-V03 #94]** Toujours PDF : `generer_emargement` (R077) a perdu
+/// tel que tiré de ReglementationUCI). Toujours PDF : `generer_emargement` (R077) a perdu
 /// son `format` (commande serveur long).</summary>
 public interface IEmargementReport
 {

@@ -3,7 +3,7 @@ using DrareTo.Application.Classements;
 namespace DrareTo.Application.Reporting;
 
 /// <summary>Liste des engagés (IReporting.pas PrintListEng). `titre` : "LISTE DES ENGAGES" par défaut,
-/// "PRE-INSCRIPTIONS" pour la vue préinscription (htmlPreinscriptionServeur). **[2026-09-S1] #65]**</summary>
+/// "PRE-INSCRIPTIONS" pour la vue préinscription (htmlPreinscriptionServeur).</summary>
 public interface IListeEngagesReport
 {
     /// <summary>

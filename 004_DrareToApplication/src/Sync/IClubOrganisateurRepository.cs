@@ -2,7 +2,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Sync;
 
-/// <summary>Cache local des clubs organisateurs (référentiel central, BA073A #6). **[2026-06-22 V5]**</summary>
+/// <summary>Cache local des clubs organisateurs (référentiel central).</summary>
 public interface IClubOrganisateurRepository
 {
     /// <summary>Synchronise le cache local depuis le serveur central : UPSERT. Renvoie (inséré, mis à jour, supprimés) ; supprime un club absent du serveur.</summary>

@@ -1,6 +1,6 @@
 namespace DrareTo.Application.Sync;
 
-/// <summary>API REST du serveur central `api/v1` (BA073A #6). **[2026-06-22 V5]**</summary>
+/// <summary>API REST du serveur central `api/v1`.</summary>
 public interface IClubsServerApi
 {
     /// <summary>Clubs organisateurs de l'année en cours, tous comités (actifs seulement, filtre serveur).</summary>
@@ -20,10 +20,10 @@ public interface IClubsServerApi
     /// </summary>
     Task<IReadOnlyList<PrixDto>> GetPrixFederationAsync(CancellationToken ct = default);
 
-    /// <summary>Licenciés du serveur central modifiés depuis `depuis` (null = tous) — B4, flux auto. **[2026-08-S3]**</summary>
+    /// <summary>Licenciés du serveur central modifiés depuis `depuis` (null = tous) — B4, flux auto.</summary>
     Task<IReadOnlyList<LicencieCentralDto>> GetLicenciesAsync(DateTimeOffset? depuis = null, CancellationToken ct = default);
 
     /// <summary>Pousse les licenciés au serveur central (UPSERT sur l'identifiant UCI) — B4, flux auto.
-    /// Renvoie le nombre de lignes insérées/mises à jour côté serveur. **[2026-08-S3]**</summary>
+    /// Renvoie le nombre de lignes insérées/mises à jour côté serveur.</summary>
     Task<int> PousserLicenciesAsync(IReadOnlyList<LicencieCentralDto> licencies, CancellationToken ct = default);
 }

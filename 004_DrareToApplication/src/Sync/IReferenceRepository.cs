@@ -2,13 +2,13 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Sync;
 
-/// <summary>Cache local des référentiels (catégories, séries, prix, grilles). **[2026-06-D2]**
-/// **[2026-08-C2] Lecture seule depuis la V5 — plus jamais d'écriture pour ces 4 tables** (le client n'en a
+/// <summary>Cache local des référentiels (catégories, séries, prix, grilles).
+/// **Lecture seule depuis la V5 — plus jamais d'écriture pour ces 4 tables** (le client n'en a
 /// même plus l'UI, cf. .AVALONIA_MIGRATION.md §8.C2) : l'interface garde les opérations d'écriture (locales
 /// ou serveur) le temps de leurs derniers appelants hors refonte V5, mais la synchro automatique
 /// (SynchroReferentiels) ne les utilise plus que pour `GetX`.
-/// **[2026-09-T13] Doc corrigée** : les `Save*Locale`/`DeleteLocale` n'ont *jamais* été remplacées en V5 —
-/// seuls les `UpsertX` (synchro serveur C2) sont intégralement bipolaires (locales ou serveur) depuis C2.</summary>
+/// **Doc corrigée** : les `Save*Locale`/`DeleteLocale` n'ont *jamais* été remplacées en V5 —
+/// seuls les `UpsertX` (synchro serveur) sont intégralement bipolaires (locales ou serveur).</summary>
 public interface IReferenceRepository
 {
     // Écriture — UPSERT idempotent, renvoie (inséré, mis à jour). Dépréciés V5, encore utilisés en interne.
@@ -17,7 +17,7 @@ public interface IReferenceRepository
     /// Idempotent upsert: sending the same items again only counts updates.
     /// </summary>
     Task<(int inserees, int misAJour)> UpsertSeriesAsync(IReadOnlyCollection<SeriePossible> items, CancellationToken ct = default);
-    /// <summary>Grilles FFC uniquement (Type='FFC') ; les grilles manuelles (Type='MAN') ne sont pas Upsertables. **[2026-08-C2]**</summary>
+    /// <summary>Grilles FFC uniquement (Type='FFC') ; les grilles manuelles (Type='MAN') ne sont pas Upsertables.</summary>
     Task<(int inserees, int misAJour)> UpsertGrillesAsync(IReadOnlyCollection<GrilleDePrixFfc> items, CancellationToken ct = default);
     /// <summary>
     /// Upsert returns how many rows were inserted and how many were updated.

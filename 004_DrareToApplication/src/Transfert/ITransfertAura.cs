@@ -2,10 +2,10 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Application.Transfert;
 
-/// <summary>Un fichier à transférer : contenu binaire + nom. **[2026-09-V10]**</summary>
+/// <summary>Un fichier à transférer : contenu binaire + nom.</summary>
 public record FichierTransfert(string Nom, byte[] Contenu);
 
-/// <summary>Transfert direct des fichiers de course vers le chronométreur Aura. **[2026-09-V10]**</summary>
+/// <summary>Transfert direct des fichiers de course vers le chronométreur Aura.</summary>
 public interface ITransfertAura
 {
     /// <summary>Envoie les fichiers de la course dans l'archive `nomZip` ; `envoyerCourriels` : notifier aussi
