@@ -8,7 +8,7 @@ using Microsoft.Extensions.Configuration;
 namespace DrareTo.Infrastructure.Depart;
 
 /// <summary>
-/// Grilles de départ cyclo-cross (F8-AJOUT-5-grille-auto) : construction à partir des engagés et des
+/// Grilles de départ cyclo-cross : construction à partir des engagés et des
 /// rankings publiés sur le web service (<c>Api:BaseUrl</c>), stockage dans la table <c>GrillesCx</c>,
 /// réattribution des dossards. Sert aussi d'échange de fichiers avec le serveur
 /// (<see cref="IServeurGrillesCx"/>) : <c>PUT</c>/<c>GET {Api:BaseUrl}/api/grilles-cx/{nom}</c>, l'heure de

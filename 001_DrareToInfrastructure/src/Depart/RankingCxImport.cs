@@ -5,7 +5,7 @@ using DrareTo.Infrastructure.Import;
 namespace DrareTo.Infrastructure.Depart;
 
 /// <summary>
-/// Import des rankings CX (F8-LOT-24-import-ranking-auto) : lecture d'un classeur (ClosedXML) et
+/// Import des rankings CX : lecture d'un classeur (ClosedXML) et
 /// publication sur le serveur par <see cref="IServeurGrillesCx"/>, sous le nom fixe du fichier.
 /// En-têtes repérées par leur libellé (rang, UCI ID, nom, points) dans les 15 premières lignes ;
 /// le fichier publié est un classeur à ces quatre colonnes, relu de la même façon.

@@ -4,7 +4,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Infrastructure.Persistence;
 
-/// <summary>Implémentation EF Core de <see cref="IFaitDeCourseRepository"/> (Lot B-4).</summary>
+/// <summary>Implémentation EF Core de <see cref="IFaitDeCourseRepository"/>.</summary>
 public sealed class EfFaitDeCourseRepository : IFaitDeCourseRepository
 {
     private readonly IDbContextFactory<DrareToDbContext> _factory;

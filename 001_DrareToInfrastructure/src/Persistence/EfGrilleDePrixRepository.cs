@@ -4,7 +4,7 @@ using DrareTo.Domain.Entities;
 
 namespace DrareTo.Infrastructure.Persistence;
 
-/// <summary>Implémentation EF Core de <see cref="IGrilleDePrixRepository"/> (RG-PR-1/4).</summary>
+/// <summary>Implémentation EF Core de <see cref="IGrilleDePrixRepository"/>.</summary>
 public sealed class EfGrilleDePrixRepository : IGrilleDePrixRepository
 {
     private readonly IDbContextFactory<DrareToDbContext> _factory;
@@ -31,7 +31,7 @@ public sealed class EfGrilleDePrixRepository : IGrilleDePrixRepository
     }
 
     /// <summary>Insère (Id == 0) ou met à jour la grille — les paliers absents de
-    /// l'entrée sont supprimés (upsert complet, RG-PR-4).</summary>
+    /// l'entrée sont supprimés (upsert complet).</summary>
     public async Task<int> SaveAsync(GrilleDePrix grille, CancellationToken ct = default)
     {
         await using var db = await _factory.CreateDbContextAsync(ct);
@@ -84,7 +84,7 @@ public sealed class EfGrilleDePrixRepository : IGrilleDePrixRepository
         return existing.Id;
     }
 
-    /// <summary>Supprime la grille et ses paliers (RG-PR-1, cascade).</summary>
+    /// <summary>Supprime la grille et ses paliers (cascade).</summary>
     public async Task DeleteAsync(int id, CancellationToken ct = default)
     {
         await using var db = await _factory.CreateDbContextAsync(ct);
