@@ -68,10 +68,8 @@ public sealed class DroitsBordereauReport : IDroitsBordereauReport
         // missing fee never counts as zero. A line with no entrants adds nothing even without a
         // fee. Example: 4 U15/U17 entries at 3.00 plus 2 U19/SEN at 8.50 give 29.00.
         var totalA = actives.Any(l => l.Nombre > 0 && l.Tarif is null) ? null : (decimal?)actives.Sum(l => l.Nombre * (l.Tarif ?? 0m));
-        // These literals repeat TarifBU1517, TarifBU19Sen, TarifBAccess and TarifBEcoles, and the
-        // same values are typed again in TableauB. A fee change must touch all three places, or
-        // the printed lines stop adding up to Total B.
-        var totalB = data.U1517 * 3.00m + data.U19Sen * 8.50m + data.Access * 3.00m + data.Ecoles * 0.00m;
+        // TableauB prints its lines with the same fees, so the printed lines add up to Total B.
+        var totalB = data.U1517 * TarifBU1517 + data.U19Sen * TarifBU19Sen + data.Access * TarifBAccess + data.Ecoles * TarifBEcoles;
         // The balance is null whenever Total A is null. Example: Total B 34.00 less Total A 29.00
         // gives 5.00 for the club to pay.
         var bilan = totalA is { } a ? totalB - a : (decimal?)null;
@@ -212,9 +210,9 @@ public sealed class DroitsBordereauReport : IDroitsBordereauReport
                     EnTete(h, "Montant");
                 });
 
-                LigneB(table, "U15/U17 Rte/Piste/CC", data.U1517, 3.00m);
-                LigneB(table, "U19/Sen master Rte/Piste/CC", data.U19Sen, 8.50m);
-                LigneB(table, "Access route", data.Access, 3.00m);
+                LigneB(table, "U15/U17 Rte/Piste/CC", data.U1517, TarifBU1517);
+                LigneB(table, "U19/Sen master Rte/Piste/CC", data.U19Sen, TarifBU19Sen);
+                LigneB(table, "Access route", data.Access, TarifBAccess);
                 // The blank rows sit between Access and Ecoles so entrant types not listed here
                 // can be added by hand. They are left out of Total B.
                 for (var i = 0; i < LignesBlanchesB; i++)
@@ -224,7 +222,7 @@ public sealed class DroitsBordereauReport : IDroitsBordereauReport
                     Cell(table).AlignRight().Text("x            =");
                     Cell(table).Text(string.Empty);
                 }
-                LigneB(table, "Ecole de vélo", data.Ecoles, 0.00m);
+                LigneB(table, "Ecole de vélo", data.Ecoles, TarifBEcoles);
 
                 Cell(table).Text("TOTAL B").Bold().AlignRight();
                 Cell(table).Text(string.Empty);
