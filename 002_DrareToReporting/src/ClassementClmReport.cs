@@ -45,7 +45,7 @@ public sealed class ClassementClmReport : IClassementClmReport
         var document = Document.Create(container => container.Page(page =>
         {
             // The default size matches BaseFont, so cells without an explicit size stay at 9 pt.
-            page.Size(PageSizes.A4.Landscape()); page.Margin(1.2f, Unit.Centimetre); page.DefaultTextStyle(x => x.FontSize(9f));
+            page.Size(PageSizes.A4.Landscape()); page.Margin(1.2f, Unit.Centimetre); page.DefaultTextStyle(x => x.FontSize(BaseFont));
             if (officieux) page.Foreground().Element(c => ReportElements.FiligraneOfficieux(c));
             page.Header().Element(c => ReportElements.Entete(c, entete, "Classement — contre-la-montre"));
             page.Content().PaddingVertical(8f).Element(c => Corps(c, sections, titresInters));
@@ -269,6 +269,6 @@ public sealed class ClassementClmReport : IClassementClmReport
     {
         var c = table.Cell().BorderBottom(0.5f).BorderColor(Colors.Grey.Lighten2);
         if (pair) c = c.Background(Colors.Grey.Lighten4);
-        return c.PaddingVertical(3f).PaddingHorizontal(3f);
+        return c.PaddingVertical(3f).PaddingHorizontal(PadH);
     }
 }

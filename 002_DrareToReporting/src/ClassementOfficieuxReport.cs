@@ -140,7 +140,7 @@ public sealed class ClassementOfficieuxReport : IClassementOfficieuxReport
 
     private static IContainer Cell(TableDescriptor table, string fond) =>
         table.Cell().Background(fond).BorderBottom(0.5f).BorderColor(Colors.Grey.Lighten2)
-            .PaddingVertical(2).PaddingHorizontal(3);
+            .PaddingVertical(2).PaddingHorizontal(PaddingH);
 
     /// <summary>Catégorie et série jointes par un tiret, en ignorant les valeurs vides.</summary>
     private static string CatSerie(LigneOfficieuse l)

@@ -424,7 +424,7 @@ public sealed class ClassementReport : IClassementReport
         IContainer cellule = table.Cell().BorderBottom(0.5f).BorderColor(Colors.Grey.Lighten2);
         if (pair)
             cellule = cellule.Background(Colors.Grey.Lighten4);
-        return cellule.PaddingVertical(3).PaddingHorizontal(3);
+        return cellule.PaddingVertical(3).PaddingHorizontal(PadH);
     }
 
     /// <summary>Temps de course au format heures, minutes, secondes et dixièmes.</summary>
