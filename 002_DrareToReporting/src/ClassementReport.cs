@@ -123,7 +123,7 @@ public sealed class ClassementReport : IClassementReport
     {
         var horsClasses = avecHors
             ? classement.HorsClassement
-            : (IReadOnlyList<CoureurArrivee>)Array.Empty<CoureurArrivee>();
+            : Array.Empty<CoureurArrivee>();
 
         // Keys come from ranked riders and from unranked ones, so a group made only of unranked
         // riders still gets its section when they are shown. Blank keys are dropped, so riders
@@ -186,7 +186,7 @@ public sealed class ClassementReport : IClassementReport
         {
             Section(col, $"{prefixe} — {cle}");
 
-            var lignes = parCle.TryGetValue(cle, out var l) ? l : (IReadOnlyList<LigneClassement>)Array.Empty<LigneClassement>();
+            var lignes = parCle.TryGetValue(cle, out var l) ? l : Array.Empty<LigneClassement>();
             // Stays null when the unranked riders are hidden or none share this key;
             // TableClassement treats null as an empty list.
             var exclus = avecHors && hors.TryGetValue(cle, out var h) ? h : null;
