@@ -145,11 +145,9 @@ public sealed class ClassementOfficieuxReport : IClassementOfficieuxReport
     /// <summary>Catégorie et série jointes par un tiret, en ignorant les valeurs vides.</summary>
     private static string CatSerie(LigneOfficieuse l)
     {
-        var cat = l.Categorie;
-        var serie = l.Serie;
         // Blank parts are dropped, so "A" with an empty series prints "A". With both blank, the
         // string is empty and Taille returns BaseFont.
-        return string.Join("-", new[] { cat, serie }.Where(s => !string.IsNullOrWhiteSpace(s)));
+        return string.Join("-", new[] { l.Categorie, l.Serie }.Where(s => !string.IsNullOrWhiteSpace(s)));
     }
 
     /// <summary>Ajuste la taille de police en fonction de la largeur estimée du texte (somme des

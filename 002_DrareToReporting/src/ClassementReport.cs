@@ -401,9 +401,7 @@ public sealed class ClassementReport : IClassementReport
         // Guards against division by zero; every character has a positive advance, so this holds
         // only for an empty string, already handled above.
         if (total <= 0) return BaseFont;
-        float ft = dispo / total;
-
-        return Math.Clamp(ft, MinFont, BaseFont);   // plafonné à 9 (pas d'étirement), planché à 5
+        return Math.Clamp(dispo / total, MinFont, BaseFont);   // plafonné à 9 (pas d'étirement), planché à 5
     }
 
     /// <summary>Cellule d'en-tête de tableau.</summary>
