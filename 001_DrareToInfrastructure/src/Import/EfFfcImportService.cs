@@ -56,7 +56,7 @@ public sealed class EfFfcImportService : IFfcImportService
         var existants = await db.Engagements.Where(e => e.CourseId == courseId)
             .Select(e => new { e.Dossard, e.LicencieId }).ToListAsync(ct);
         var dossardsPris = new HashSet<int>(existants.Select(e => e.Dossard));
-        var licArepartir = new HashSet<int>(existants.Select(e => e.LicencieId));
+        var licenciesEngages = new HashSet<int>(existants.Select(e => e.LicencieId));
         // Only entries with no fee are kept here, one per rider, so an import can fill in a fee
         // but never overwrite one.
         var engageParLic = (await db.Engagements.Where(e => e.CourseId == courseId && e.Montant == null).ToListAsync(ct))
@@ -67,11 +67,11 @@ public sealed class EfFfcImportService : IFfcImportService
         // The guarded range holds one bib per named row, starting at the clamped start number;
         // e.g. start 100 with 5 named rows reserves 100 to 104.
         var garde = new HashSet<int>(Enumerable.Range(depart, totalDossards));
-        var elevesDansPlage = dossardsPris.Where(garde.Contains).Distinct().OrderBy(d => d).ToList();
+        var dossardsEnConflit = dossardsPris.Where(garde.Contains).Distinct().OrderBy(d => d).ToList();
         // If any existing bib falls in that range, nothing is written and the conflicting bibs are
         // returned sorted, so the caller can pick another start.
-        if (elevesDansPlage.Count > 0)
-            return new FfcImportResult { Importes = 0, Ignores = 0, DossardsEnConflit = elevesDansPlage };
+        if (dossardsEnConflit.Count > 0)
+            return new FfcImportResult { Importes = 0, Ignores = 0, DossardsEnConflit = dossardsEnConflit };
 
         // caches de résolution (licenciés / clubs)
         var avecNumero = lignes.Select(l => l.LicenceFfc).OfType<string>().Select(s => s.Trim()).Where(s => s.Length > 0).Distinct().ToList();
@@ -111,7 +111,7 @@ public sealed class EfFfcImportService : IFfcImportService
                 // A rider already entered in this race gets no second entry; the row only fills a
                 // missing fee on the existing entry and counts as ignored. Id 0 means the rider
                 // was added in this run and has no entry yet.
-                if (lic.Id != 0 && licArepartir.Contains(lic.Id))
+                if (lic.Id != 0 && licenciesEngages.Contains(lic.Id))
                 {
                     if (ligne.Montant is > 0 && engageParLic.TryGetValue(lic.Id, out var existant))
                     { existant.Montant = ligne.Montant; completes++; }

@@ -128,7 +128,7 @@ public sealed class EfCourseRepository : ICourseRepository
             ClassementEquipeNbCoureurs = source.ClassementEquipeNbCoureurs,
             ClubOrganisateurId = source.ClubOrganisateurId,
             GrilleDePrixId = source.GrilleDePrixId,
-            EnteteImage = source.EnteteImage is { } stream ? (byte[])stream.Clone() : null,
+            EnteteImage = source.EnteteImage is { } image ? (byte[])image.Clone() : null,
         };
         foreach (var cat in source.Categories)
             copy.Categories.Add(new CategorieCourse

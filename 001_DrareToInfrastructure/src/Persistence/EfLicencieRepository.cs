@@ -186,7 +186,7 @@ public sealed class EfLicencieRepository : ILicencieRepository
             if (string.IsNullOrWhiteSpace(central.UciId)) continue;
 
             // L'identifiant UCI prime ; à défaut, le rapprochement se fait par numéro de licence.
-            var cible = (parUci.TryGetValue(central.UciId, out var parGuid) ? parGuid : null)
+            var cible = (parUci.TryGetValue(central.UciId, out var parIdUci) ? parIdUci : null)
                      ?? (central.NumeroLicence is { } n && parNumero.TryGetValue(n, out var parLicence) ? parLicence : null);
 
             int? clubId = null;

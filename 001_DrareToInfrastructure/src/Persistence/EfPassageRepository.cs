@@ -206,7 +206,7 @@ public sealed class EfPassageRepository : IPassageRepository
         {
             // Le compte est lu en base hors verrou : si un ajout est intervenu, le
             // cache est reconstruit plutôt que servi périmé.
-            var ajouts = await db.Passages
+            var enBase = await db.Passages
                 .CountAsync(p => p.CourseId == courseId, ct).ConfigureAwait(false);
             int enMemoire;
             lock (_verrou)
@@ -217,7 +217,7 @@ public sealed class EfPassageRepository : IPassageRepository
             }
             // Equal counts are taken as proof the cache is current. For example, 12 rows in the
             // database against 12 cached entries serves the cache, and 13 triggers a full reread.
-            if (ajouts == enMemoire)
+            if (enBase == enMemoire)
                 return enCache;
         }
 

@@ -28,15 +28,15 @@ public sealed class EfTranspondeurRepository : ITranspondeurRepository
         await using var db = await _factory.CreateDbContextAsync(ct);
         if (transpondeur.Id == 0)
         {
-            var neu = new Transpondeur
+            var nouveau = new Transpondeur
             {
                 Numero = transpondeur.Numero.Trim(),
                 NumeroRapide = transpondeur.NumeroRapide,
                 Disponible = transpondeur.Disponible
             };
-            db.Transpondeurs.Add(neu);
+            db.Transpondeurs.Add(nouveau);
             await db.SaveChangesAsync(ct);
-            return neu.Id;
+            return nouveau.Id;
         }
 
         // Disponible is left as stored, so the availability flag cannot be changed through this
