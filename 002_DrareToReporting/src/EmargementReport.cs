@@ -341,10 +341,10 @@ public sealed class EmargementReport : IEmargementReport
     /// </summary>
     private static string DateLongue(DateOnly date)
     {
-        string mois = date.ToString("d MMMM yyyy", Fr);
-        var parts = mois.Split(' ');
+        string dateTexte = date.ToString("d MMMM yyyy", Fr);
+        var parts = dateTexte.Split(' ');
         return parts.Length == 3 && parts[1].Length > 0
             ? $"{parts[0]} {char.ToUpper(parts[1][0], Fr)}{parts[1][1..]} {parts[2]}"
-            : mois;
+            : dateTexte;
     }
 }

@@ -271,15 +271,15 @@ public sealed class ListeEngagesReport : IListeEngagesReport
     {
         // « 12 Septembre 2026 » : les noms de mois sont en minuscules dans la
         // culture fr, on capitalise le mois.
-        string[] p = date.ToString("d MMMM yyyy", Fr).Split(' ');
+        string[] parties = date.ToString("d MMMM yyyy", Fr).Split(' ');
         // Only the month token of a three-part "d MMMM yyyy" result is capitalised. Any other
         // split leaves the string unchanged.
-        if (p.Length == 3 && p[1].Length > 0)
+        if (parties.Length == 3 && parties[1].Length > 0)
         {
-            p[1] = char.ToUpper(p[1][0], Fr) + p[1][1..];
+            parties[1] = char.ToUpper(parties[1][0], Fr) + parties[1][1..];
         }
 
-        return string.Join(' ', p);
+        return string.Join(' ', parties);
     }
 
     private sealed record MiseEnPage(bool AvecHeure, bool AvecCategorie)
