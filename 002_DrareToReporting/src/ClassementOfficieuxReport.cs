@@ -140,16 +140,14 @@ public sealed class ClassementOfficieuxReport : IClassementOfficieuxReport
 
     private static IContainer Cell(TableDescriptor table, string fond) =>
         table.Cell().Background(fond).BorderBottom(0.5f).BorderColor(Colors.Grey.Lighten2)
-            .PaddingVertical(2).PaddingHorizontal(3);
+            .PaddingVertical(2).PaddingHorizontal(PaddingH);
 
     /// <summary>Catégorie et série jointes par un tiret, en ignorant les valeurs vides.</summary>
     private static string CatSerie(LigneOfficieuse l)
     {
-        var cat = l.Categorie;
-        var serie = l.Serie;
         // Blank parts are dropped, so "A" with an empty series prints "A". With both blank, the
         // string is empty and Taille returns BaseFont.
-        return string.Join("-", new[] { cat, serie }.Where(s => !string.IsNullOrWhiteSpace(s)));
+        return string.Join("-", new[] { l.Categorie, l.Serie }.Where(s => !string.IsNullOrWhiteSpace(s)));
     }
 
     /// <summary>Ajuste la taille de police en fonction de la largeur estimée du texte (somme des

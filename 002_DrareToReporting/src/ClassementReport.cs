@@ -123,7 +123,7 @@ public sealed class ClassementReport : IClassementReport
     {
         var horsClasses = avecHors
             ? classement.HorsClassement
-            : (IReadOnlyList<CoureurArrivee>)Array.Empty<CoureurArrivee>();
+            : Array.Empty<CoureurArrivee>();
 
         // Keys come from ranked riders and from unranked ones, so a group made only of unranked
         // riders still gets its section when they are shown. Blank keys are dropped, so riders
@@ -186,7 +186,7 @@ public sealed class ClassementReport : IClassementReport
         {
             Section(col, $"{prefixe} — {cle}");
 
-            var lignes = parCle.TryGetValue(cle, out var l) ? l : (IReadOnlyList<LigneClassement>)Array.Empty<LigneClassement>();
+            var lignes = parCle.TryGetValue(cle, out var l) ? l : Array.Empty<LigneClassement>();
             // Stays null when the unranked riders are hidden or none share this key;
             // TableClassement treats null as an empty list.
             var exclus = avecHors && hors.TryGetValue(cle, out var h) ? h : null;
@@ -401,9 +401,7 @@ public sealed class ClassementReport : IClassementReport
         // Guards against division by zero; every character has a positive advance, so this holds
         // only for an empty string, already handled above.
         if (total <= 0) return BaseFont;
-        float ft = dispo / total;
-
-        return Math.Clamp(ft, MinFont, BaseFont);   // plafonné à 9 (pas d'étirement), planché à 5
+        return Math.Clamp(dispo / total, MinFont, BaseFont);   // plafonné à 9 (pas d'étirement), planché à 5
     }
 
     /// <summary>Cellule d'en-tête de tableau.</summary>
@@ -424,7 +422,7 @@ public sealed class ClassementReport : IClassementReport
         IContainer cellule = table.Cell().BorderBottom(0.5f).BorderColor(Colors.Grey.Lighten2);
         if (pair)
             cellule = cellule.Background(Colors.Grey.Lighten4);
-        return cellule.PaddingVertical(3).PaddingHorizontal(3);
+        return cellule.PaddingVertical(3).PaddingHorizontal(PadH);
     }
 
     /// <summary>Temps de course au format heures, minutes, secondes et dixièmes.</summary>
