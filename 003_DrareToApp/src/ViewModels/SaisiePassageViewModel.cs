@@ -54,8 +54,7 @@ public partial class SaisiePassageViewModel : ObservableObject
     {
         var parts = Saisie.Split(':', '.');
         int Lire(int i) => i < parts.Length && int.TryParse(parts[i], NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : 0;
-        // Missing or unparsable groups read as 0, so "01:2" gives 1 minute and 2 seconds... no:
-        // hours 1, minutes 2, rest zero.
+        // Missing or unparsable groups read as 0, so "01:2" gives 1 hour and 2 minutes, rest zero.
         return new TimeSpan(0, Lire(0), Lire(1), Lire(2), Lire(3) * 10);
     }
 

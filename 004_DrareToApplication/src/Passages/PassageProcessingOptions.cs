@@ -11,7 +11,7 @@ public sealed class PassageProcessingOptions
     /// <summary>Active le mode test.</summary>
     public bool ModeTest { get; set; }
 
-    /// <summary>Comptabilise le passage sans compter les tours.</summary>
+    /// <summary>Les passages lus sont ignorés : ni enregistrés, ni remontés, ni comptés.</summary>
     public bool NePasCompterLesTours { get; set; }
 
     /// <summary>Intervalle de non-détection.</summary>
