@@ -1,14 +1,14 @@
 // Stand-in for two outside servers the program talks to over HTTP, written from the program's calls:
-// - the central clubs web service (Api:BaseUrl), as 003 Hosting/HttpClubsServerApi.cs calls it:
+// - the central clubs web service (Api:BaseUrl), as DrareTo.App/src/Hosting/HttpClubsServerApi.cs calls it:
 //   GET /api/clubs-organisateurs, /api/categories, /api/series, /api/grilles, /api/prix-federation,
 //   GET /api/licencies[?depuis=…] and POST /api/licencies (Authorization: Licence <jeton>);
-//   and the start-grid files of 001 Depart/GrilleCxService.cs (IServeurGrillesCx):
+//   and the start-grid files of DrareTo.Infrastructure/src/Depart/GrilleCxService.cs (IServeurGrillesCx):
 //   PUT /api/grilles-cx/{nom} stores a file, GET /api/grilles-cx/{nom} returns it with its
 //   deposit time in Last-Modified (404 when nothing was deposited under that name);
-// - the licence server (Activation:Url), as 001 Licensing/ActivationService.cs calls it:
+// - the licence server (Activation:Url), as DrareTo.Infrastructure/src/Licensing/ActivationService.cs calls it:
 //   POST /licence/activation and POST /licence/demande. It ALWAYS refuses, with an error status
 //   and { "erreur": … }: it issues no key and no token.
-// - the update feed (Update:Url), as 003 Hosting/UpdateService.cs reads it through Velopack: the files
+// - the update feed (Update:Url), as DrareTo.App/src/Hosting/UpdateService.cs reads it through Velopack: the files
 //   of the folder mises-a-jour beside the program, under /mises-a-jour/ (404 for a missing file). It
 //   ships with the feed of no release (releases.win.json holding {"Assets":[]}), so a check finds no
 //   update; a release's packages and feed put in that folder are served as they are.

@@ -1,4 +1,4 @@
-// Stand-in for the committee's transfer FTP server, where TransfertAura (001 src/Transfert) deposits the
+// Stand-in for the committee's transfer FTP server, where TransfertAura (DrareTo.Infrastructure/src/Transfert) deposits the
 // race archive and the scratch ranking. Listens on 127.0.0.1 and stores each received file in a folder;
 // the FTP protocol itself is FubarDev.FtpServer's.
 using System.Security.Claims;

@@ -1,4 +1,4 @@
-// Stand-in for the mail server through which TransfertAura (001 src/Transfert) sends the transfer notice.
+// Stand-in for the mail server through which TransfertAura (DrareTo.Infrastructure/src/Transfert) sends the transfer notice.
 // Listens on 127.0.0.1 and writes each message it receives, as sent (.eml), to a folder; the SMTP
 // protocol itself is the SmtpServer package's.
 using System.Buffers;

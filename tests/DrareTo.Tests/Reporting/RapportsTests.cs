@@ -12,9 +12,9 @@ using UglyToad.PdfPig;
 namespace DrareTo.Tests.Reporting;
 
 /// <summary>
-/// Every printed document through its report class, with data shaped as its caller in 003 builds it.
+/// Every printed document through its report class, with data shaped as its caller in DrareTo.App builds it.
 /// The main ranking comes from ClassementService.CalculerAsync on a migrated database; the others are
-/// built here with 004's own classes, in the steps CalculerAsync takes.
+/// built here with DrareTo.Application's own classes, in the steps CalculerAsync takes.
 /// </summary>
 public class RapportsTests
 {
