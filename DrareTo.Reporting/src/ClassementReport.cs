@@ -4,6 +4,7 @@ using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
 using DrareTo.Application;
 using DrareTo.Application.Classements;
+using DrareTo.Application.Depart;
 using DrareTo.Application.Reporting;
 
 namespace DrareTo.Reporting;
@@ -438,9 +439,7 @@ public sealed class ClassementReport : IClassementReport
         if (l.Ecart <= TimeSpan.Zero) return string.Empty;
         // A gap of an hour or more is shown with its full hours before the minutes and
         // seconds.
-        if (l.Ecart >= TimeSpan.FromHours(1))
-            return "+" + ((long)l.Ecart.TotalHours).ToString(Fr) + ":" + l.Ecart.ToString(@"mm\:ss\.f", Fr);
-        return "+" + l.Ecart.ToString(@"mm\:ss\.f", Fr);
+        return "+" + HeurePrecise.FormaterEcartEnHeures(l.Ecart, @"mm\:ss\.f");
     }
 
     /// <summary>Colonnes Catégorie et/ou Série à afficher dans un tableau.</summary>

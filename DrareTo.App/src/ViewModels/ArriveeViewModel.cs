@@ -7,6 +7,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DrareTo.Application.Classements;
 using DrareTo.Application.Courses;
+using DrareTo.Application.Depart;
 using DrareTo.Application.Engagements;
 using DrareTo.Application.Licensing;
 using DrareTo.Application.Passages;
@@ -281,7 +282,7 @@ public partial class ArriveeViewModel : ObservableObject, IAsyncLoad
                 Club = l.Coureur.Club,
                 Categorie = l.Coureur.Categorie ?? string.Empty,
                 Temps = l.Coureur.Temps.ToString(@"hh\:mm\:ss\.f", Inv),
-                Ecart = l.Rang == 1 ? string.Empty : "+" + (l.Ecart >= TimeSpan.FromHours(1) ? ((long)l.Ecart.TotalHours).ToString(Inv) + ":" : string.Empty) + l.Ecart.ToString(@"mm\:ss\.f", Inv)
+                Ecart = l.Rang == 1 ? string.Empty : "+" + HeurePrecise.FormaterEcartEnHeures(l.Ecart, @"mm\:ss\.f")
             });
         }
     }

@@ -5,6 +5,7 @@ using DrareTo.App.Hosting;
 using DrareTo.App.Models;
 using DrareTo.Application.Classements;
 using DrareTo.Application.Courses;
+using DrareTo.Application.Depart;
 using DrareTo.Domain.Entities;
 using DrareTo.Domain.Enums;
 
@@ -116,7 +117,7 @@ public partial class ClassementsViewModel(ICourseRepository courses, IClassement
         Categorie = l.Coureur.Categorie ?? string.Empty,
         Serie = l.Coureur.Serie ?? string.Empty,
         Temps = l.Coureur.Temps.ToString(@"hh\:mm\:ss\.f", Inv),
-        Ecart = l.EcartTours > 0 ? $"+{l.EcartTours} tour(s)" : l.Rang == 1 ? string.Empty : "+" + (l.Ecart >= TimeSpan.FromHours(1) ? ((long)l.Ecart.TotalHours).ToString(Inv) + ":" : string.Empty) + l.Ecart.ToString(@"mm\:ss\.f", Inv)
+        Ecart = l.EcartTours > 0 ? $"+{l.EcartTours} tour(s)" : l.Rang == 1 ? string.Empty : "+" + HeurePrecise.FormaterEcartEnHeures(l.Ecart, @"mm\:ss\.f")
     };
 
     private static string LibelleStatut(StatutCoureur statut) => statut switch

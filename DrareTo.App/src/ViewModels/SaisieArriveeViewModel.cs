@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using DrareTo.App.Hosting;
 using DrareTo.Application.Classements;
 using DrareTo.Application.Courses;
+using DrareTo.Application.Depart;
 using DrareTo.Application.Engagements;
 using DrareTo.Application.Licensing;
 using DrareTo.Application.Reporting;
@@ -148,8 +149,7 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
             var ecart = r.ToursDeRetard > 0 ? $"à {r.ToursDeRetard} tour(s)"
                 : horsDelais ? "Hors délais"
                 : i == 0 || temps <= meilleur ? string.Empty
-                : "+" + (temps - meilleur >= TimeSpan.FromHours(1) ? ((long)(temps - meilleur).TotalHours).ToString(Inv) + ":" : string.Empty)
-                  + (temps - meilleur).ToString("mm\\:ss", Inv);
+                : "+" + HeurePrecise.FormaterEcartEnHeures(temps - meilleur, "mm\\:ss");
             Classement.Add(new ArriveeClasse(
                 r.EngagementId, i + 1,
                 r.Engagement.Dossard,

@@ -81,6 +81,14 @@ public static class HeurePrecise
         return $"+{(ecart.TotalHours < 1 ? plein[3..] : plein)}";
     }
 
+    /// <summary>
+    /// Écart au <paramref name="format"/> des minutes donné, précédé des heures entières dès une
+    /// heure : 1 h 2 min 5 s au format « mm\:ss » donne « 1:02:05 », 2 min 5 s donne « 02:05 ».
+    /// </summary>
+    public static string FormaterEcartEnHeures(TimeSpan ecart, string format)
+        => (ecart >= TimeSpan.FromHours(1) ? ((long)ecart.TotalHours).ToString(CultureInfo.InvariantCulture) + ":" : string.Empty)
+           + ecart.ToString(format, CultureInfo.InvariantCulture);
+
     /// <summary>« HH:MM:SS.mmm » d'une durée de course, dont les heures peuvent excéder 24.</summary>
     public static string FormaterDuree(TimeSpan duree)
         => string.Create(CultureInfo.InvariantCulture, $"{(int)duree.TotalHours:00}:{duree.Minutes:00}:{duree.Seconds:00}.{duree.Milliseconds:000}");
