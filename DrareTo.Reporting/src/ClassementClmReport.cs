@@ -47,7 +47,7 @@ public sealed class ClassementClmReport : IClassementClmReport
             // The default size matches BaseFont, so cells without an explicit size stay at 9 pt.
             page.Size(PageSizes.A4.Landscape()); page.Margin(1.2f, Unit.Centimetre); page.DefaultTextStyle(x => x.FontSize(BaseFont));
             if (officieux) page.Foreground().Element(c => ReportElements.FiligraneOfficieux(c));
-            page.Header().Element(c => ReportElements.Entete(c, entete, "Classement — contre-la-montre"));
+            page.Header().Element(c => ReportElements.Entete(c, entete, "Classement — contre-la-montre", logo));
             page.Content().PaddingVertical(8f).Element(c => Corps(c, sections, titresInters));
             page.Footer().Element(c => ReportElements.PiedDePage(c));
         }));

@@ -39,7 +39,7 @@ public sealed class GrilleCxReport : IGrilleCxReport
                 page.Margin(1.2f, Unit.Centimetre);
                 page.DefaultTextStyle(x => x.FontSize(9));
 
-                page.Header().Element(c => ReportElements.Entete(c, entete, $"Grille de départ — {categorie}"));
+                page.Header().Element(c => ReportElements.Entete(c, entete, $"Grille de départ — {categorie}", logo));
                 page.Content().PaddingVertical(8).Element(c => Corps(c, places, colonnes));
                 page.Footer().Element(ReportElements.PiedDePage);
             });

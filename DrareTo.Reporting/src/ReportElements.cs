@@ -22,10 +22,13 @@ internal static class ReportElements
             .Text("CLASSEMENT OFFICIEUX").FontSize(54).Bold().FontColor("#55D32F2F");
     }
 
-    internal static void Entete(IContainer container, EnTeteClassement e, string? sousTitre = null)
+    internal static void Entete(IContainer container, EnTeteClassement e, string? sousTitre = null, byte[]? logo = null)
     {
         container.BorderBottom(1).BorderColor(Colors.Grey.Medium).PaddingBottom(6).Column(col =>
         {
+            // A null or zero-length logo skips the image row.
+            if (logo is { Length: > 0 })
+                col.Item().AlignCenter().Height(60).Image(logo).FitHeight();
             col.Item().Text(e.NomCourse).FontSize(16).Bold().FontColor(Colors.Blue.Darken3);
             if (!string.IsNullOrWhiteSpace(sousTitre))
                 col.Item().Text(sousTitre).FontSize(12).SemiBold().FontColor(Colors.Grey.Darken3);

@@ -93,6 +93,12 @@ public class RapportsTests
         return document.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToList();
     }
 
+    private static int Images(DocumentApercu doc)
+    {
+        using var document = PdfDocument.Open(doc.Pdf);
+        return document.GetPages().Sum(p => p.GetImages().Count());
+    }
+
     [Fact]
     public async Task Classement_officiel_toutes_sections_libelles_longs()
     {
@@ -217,6 +223,9 @@ public class RapportsTests
 
         var scratch = string.Join(" ", Pages(new ClassementClmReport().Generer(Entete, ClassementClm.Classer(coureurs), ["Inter 1"])));
         Assert.Contains("+01:00.000", scratch);
+        // The race's banner, passed as the logo, is drawn in the header.
+        var logo = new ClassementClmReport().Generer(Entete, sections, ["Inter 1"]).PagesPng[0];
+        Assert.Equal(1, Images(new ClassementClmReport().Generer(Entete, ClassementClm.Classer(coureurs), ["Inter 1"], logo: logo)));
     }
 
     [Fact]
@@ -326,7 +335,9 @@ public class RapportsTests
         var grille = string.Join(" ", Pages(new GrilleCxReport().Generer(Entete, "Seniors", places, 8)));
         Assert.Contains("Grille de départ — Seniors", grille);
         Assert.Contains("NOEL Tom", grille);
-        Assert.Contains("Grille de départ", string.Join(" ", Pages(new GrilleCxReport().Generer(Entete, null, places, 8))));
+        var sansCategorie = new GrilleCxReport().Generer(Entete, null, places, 8);
+        Assert.Contains("Grille de départ", string.Join(" ", Pages(sansCategorie)));
+        Assert.Equal(1, Images(new GrilleCxReport().Generer(Entete, "Seniors", places, 8, sansCategorie.PagesPng[0])));
     }
 
     [Fact]
