@@ -31,6 +31,8 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
     private readonly IDialogService _dialogs;
     private readonly AppSession _session;
     private readonly Dictionary<int, ResultatEtape> _resultatParEngagement = [];
+    /// <summary>Set while this screen notifies its own edit, which it has already reloaded.</summary>
+    private bool _notificationPropre;
 
     public ObservableCollection<ArriveePartant> Partants { get; } = [];
     public ObservableCollection<ArriveeClasse> Classement { get; } = [];
@@ -62,11 +64,11 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         _dialogs = dialogs;
         _session = session;
         // Another screen changing results for the open race triggers a reload. Changes to other
-        // races are ignored. The returned task is discarded, so the handler does not wait for the
-        // reload.
+        // races, and the edit of a classed rider notified by this screen, are ignored. The
+        // returned task is discarded, so the handler does not wait for the reload.
         _session.ResultatsModifies += courseId =>
         {
-            if (courseId == _session.ActiveCourseId)
+            if (courseId == _session.ActiveCourseId && !_notificationPropre)
                 _ = LoadAsync();
         };
     }
@@ -465,7 +467,9 @@ public partial class SaisieArriveeViewModel : ObservableObject, IAsyncLoad, ICla
         await _resultats.UpsertAsync(_session.ActiveCourseId, classe.EngagementId,
             resultat.Statut, temps, resultat.RangScratch, tours, resultat.NombreDeTours);
         await LoadAsync();
+        _notificationPropre = true;
         _session.NotifierResultats(_session.ActiveCourseId);
+        _notificationPropre = false;
         // The rider is reselected after the reload, and the message reads the time back from the
         // rebuilt row, so it shows the stored value.
         ClasseSelectionne = Classement.FirstOrDefault(c => c.EngagementId == classe.EngagementId);
