@@ -216,7 +216,8 @@ public class RapportsTests
             new("JUN", ClassementClm.Classer([coureurs[1]]), []),
         ];
 
-        var texte = string.Join(" ", Pages(new ClassementClmReport().Generer(Entete, sections, ["Inter 1"], officieux: true)));
+        var parSections = new ClassementClmReport().Generer(Entete, sections, ["Inter 1"], officieux: true);
+        var texte = string.Join(" ", Pages(parSections));
         foreach (var attendu in new[] { "Classement — contre-la-montre", "Inter 1", "MARTIN Paul", "DUPONT Léa", "ROUX Marc", "DNF", "60.00", "R-Cycling — page 1 / 1" })
             Assert.Contains(attendu, texte);
         Assert.True(texte.IndexOf("SEN", StringComparison.Ordinal) < texte.IndexOf("JUN", StringComparison.Ordinal));
@@ -224,8 +225,7 @@ public class RapportsTests
         var scratch = string.Join(" ", Pages(new ClassementClmReport().Generer(Entete, ClassementClm.Classer(coureurs), ["Inter 1"])));
         Assert.Contains("+01:00.000", scratch);
         // The race's banner, passed as the logo, is drawn in the header.
-        var logo = new ClassementClmReport().Generer(Entete, sections, ["Inter 1"]).PagesPng[0];
-        Assert.Equal(1, Images(new ClassementClmReport().Generer(Entete, ClassementClm.Classer(coureurs), ["Inter 1"], logo: logo)));
+        Assert.Equal(1, Images(new ClassementClmReport().Generer(Entete, ClassementClm.Classer(coureurs), ["Inter 1"], logo: parSections.PagesPng[0])));
     }
 
     [Fact]
